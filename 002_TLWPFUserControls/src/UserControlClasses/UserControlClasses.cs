@@ -12,21 +12,6 @@ namespace TL_WPF_UserControls.UserControlClasses
         Increase,
         Decrease
     }
-    public enum _ThumbStyle
-    {
-        RoundThumb,
-        RectangularThumb
-    }
-    public enum _TrackBackgroundStyle
-    {
-        SolidBrush,
-        LinearGradientFill
-    }
-    public enum _TrackStyle
-    {
-        TriangularTrack,
-        RectangularTrack
-    }
     public enum VerticalAxisTitlePositionEnum
     {
         Top,

@@ -18,8 +18,8 @@ namespace TL_WPF_UserControls.Classes.TL_SignalPlot
         public System.Windows.Media.SolidColorBrush MarkerColor { get; set; }
         public bool DashedMarker { get; set; }
         /// <summary>
-        /// Both position types start as Value, the zero member of Pos_Definition, unless set to
-        /// Pixel.
+        /// Both position types start as ID_DOMAIN, the zero member of Pos_Definition, unless set
+        /// to ID_PIXEL.
         /// </summary>
         public Pos_Definition X_Pos_Type { get; set; }
         public Pos_Definition Y_Pos_Type { get; set; }
@@ -95,7 +95,7 @@ namespace TL_WPF_UserControls.Classes.TL_SignalPlot
 
     public enum Pos_Definition
     {
-        Value,
-        Pixel
+        ID_DOMAIN,
+        ID_PIXEL
     }
 }

@@ -1,7 +1,6 @@
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Microsoft.Win32;
 using Prism.Events;
-using Prism.Regions;
 using Thorlabs.Device.Plugin.Model;
 using System;
 using System.IO;
@@ -10,7 +9,7 @@ using System.Windows;
 using System.Xml.Serialization;
 using Thorlabs.Device.Plugin.Localization;
 using Thorlabs.Device.Shared.Event;
-using Thorlabs.Device.Shared.ThorlabsProduct;
+using Thorlabs.Device.Shared;
 
 namespace Thorlabs.Device.Plugin.EventHandler
 {

@@ -3,7 +3,6 @@ using Thorlabs.Device.Plugin.Plugin;
 using Thorlabs.Device.Shared;
 using Thorlabs.PluginInterfaces;
 using System.Collections.Generic;
-using System.ComponentModel.Composition;
 using System.Linq;
 using Thorlabs.Device.Plugin.ViewModel;
 using BriveTix;
@@ -103,7 +102,7 @@ namespace Thorlabs.Device.Plugin.Plugin
             if (this.List(ref result) > 0)
             {
                 // Drops trailing NUL padding and any entry that starts with NUL before pairing.
-                List<string> devicesInfo = result.TrimEnd('\0').Split(',').Where(entry => !entry.StartsWith("\0")).ToList();
+                List<string> devicesInfo = result.TrimEnd('\0').Split(',').Where(entry => !entry.StartsWith("\0", StringComparison.Ordinal)).ToList();
                 if(devicesInfo.Count > 1)
                 {
                     // Entries come in pairs of serial and info. Stopping at Count - 1 skips the

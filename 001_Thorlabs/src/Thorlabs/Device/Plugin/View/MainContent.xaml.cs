@@ -4,7 +4,6 @@ using System.Windows.Media;
 using System.ComponentModel;
 using TL_WPF_UserControls.UserControlClasses;
 using Thorlabs.Device.Plugin.ViewModel;
-using TL_WPF_UserControls.HelperClasses;
 
 namespace Thorlabs.Device.Plugin.View
 {
@@ -68,7 +67,7 @@ namespace Thorlabs.Device.Plugin.View
 
         public void updateSettings()
         {
-            // Explicit bindings: DcOffset and Trigger get typed text only through these calls.
+            // Explicit bindings: DCOffsetString and Trigger get typed text only through these calls.
             _dcOffset.GetBindingExpression(TextBox.TextProperty).UpdateSource();
             _trigger.GetBindingExpression(TextBox.TextProperty).UpdateSource();
         }

@@ -150,7 +150,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
 
 										// Only modules whose vendor and product ID strings equal
 										// these values are searched for the device.
-										if (vendor_id != null && product_id != null && vendor_id.Equals("0x1313") && product_id.Equals("0x100a"))
+										if (vendor_id != null && product_id != null && vendor_id.Equals("0x1313") && product_id.Equals("0x100A"))
 										{
 											try
 											{

@@ -1,17 +1,13 @@
 using System;
 using Prism.Mvvm;
-using TL_PropertyBindingLib;
 using BriveTix;
 using System.Windows.Media;
-using Thorlabs.PluginInterfaces.ViewModel;
 using System.Runtime.InteropServices;
 using System.Windows;
-using Microsoft.Practices.Unity;
 using TL_WPF_UserControls;
 using System.ComponentModel;
 using System.Windows.Threading;
 using System.Windows.Controls;
-using FP_BF_Lib;
 using System.Text;
 
 namespace Thorlabs.Device.Plugin.ViewModel

@@ -1,24 +1,13 @@
 using System;
 using System.ComponentModel;
-using Thorlabs.Device.SA201B;
 using System.Xml.Serialization;
-using Thorlabs.Device.Plugin.Utility;
 using System.Windows;
-using Thorlabs.DP100.Plugin.Interfaces;
-using Thorlabs.DP100.Plugin.Utility;
 using Thorlabs.Device.Plugin.Model;
 using Prism.Mvvm;
 using Prism.Events;
 using Prism.Commands;
-using Microsoft.Practices.Unity;
 using System.Windows.Threading;
-using Thorlabs.Device.Plugin.EventAggregation;
-using static Thorlabs.Device.Plugin.EventAggregation.DCOffsetEvent;
-using Thorlabs.Device.Plugin.Loggers;
 using BriveTix;
-using Thorlabs.Device.SA201B.Model;
-using Thorlabs.Device.Plugin.EventAggregation.DataModels;
-using Thorlabs.Device.Plugin.EventAggregation.EventMessages;
 
 namespace Thorlabs.Device.Plugin.ViewModel
 {
@@ -777,7 +766,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                 }
 
                 DeviceService.GetParameterValueFromDevice(_sa201b_DeviceDataService._hDevice, _hRiseTime_MaxLimit, _TLDeviceChannel.NO_CHANNEL, ref intValue);
-                if (UpdateRiseTimeMinLimitFromSlider == false)
+                if (UpdateRiseTimeMaxLimitFromSlider == false)
                 {
                     if (_riseTime_MaxLimit != Convert.ToUInt16(intValue))
                     {

@@ -1,6 +1,5 @@
 using Microsoft.Win32;
 using Newtonsoft.Json;
-using Prism;
 using Prism.Commands;
 using Prism.Mvvm;
 using System;

@@ -10,8 +10,6 @@ using Prism.Mvvm;
 using BriveTix;
 using TL_WPF_UserControls.Classes;
 using TL_WPF_UserControls.Classes.TL_SignalPlot;
-using Thorlabs.Device.Plugin.Views;
-using TL_WPF_UserControls.Classes.TL_GeneralCommands;
 
 
 namespace Thorlabs.Device.Plugin.ViewModel

@@ -7,8 +7,6 @@ using System.Windows.Threading;
 using Prism.Commands;
 using Prism.Mvvm;
 using BriveTix;
-using Utilities;
-using Thorlabs.Device.Shared.ViewModel;
 using TL_WPF_UserControls.Classes;
 using TL_WPF_UserControls.Classes.TL_SignalPlot;
 using Brushes = System.Windows.Media.Brushes;

@@ -23,16 +23,13 @@ using Newtonsoft.Json;
 
 using BriveTix;
 using TL_WPF_UserControls.UserControlClasses;
-using TL_WPF_UserControls.WPFClasses;
 using TL_WPF_UserControls.Classes.TL_SignalPlot;
 using Thorlabs.Device.Shared.Event;
-using Thorlabs.Device.Shared.CustomException;
 using Thorlabs.Device.Shared.PollingService;
 using Thorlabs.PluginInterfaces;
 using Thorlabs.Device.Plugin.Classes;
 using Thorlabs.Device.Plugin.EventHandler;
 using Thorlabs.Device.Plugin.Model;
-using Thorlabs.Device.Plugin.ViewModel.Helper;
 
 
 namespace Thorlabs.Device.Plugin.ViewModel
@@ -742,7 +739,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
         public MainContentViewModel()
         {
             _sa201b_DeviceDataService = new SA201B_DeviceDataService();
-            ribbonContentEventHandler = Microsoft.Practices.ServiceLocation.ServiceLocator.Current.GetInstance<RibbonContentEventHandler>();
+            ribbonContentEventHandler = CommonServiceLocator.ServiceLocator.Current.GetInstance<RibbonContentEventHandler>();
             eventAggregator.GetEvent <UpdateStatusEvent>().Subscribe(OnStatusChange);
             // The data service holds a back-reference to this instance, so the two objects share
             // the same lifetime.
@@ -759,7 +756,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
             IsDeviceOpen = false;
             // The flags are set before the try block, so they hold these values even when the rest
             // of the initialisation fails.
-            IsStandAlone = Plugin.Plugin.SA201B_DevicePlugin.IsStandAlone;
+            IsStandAlone = Plugin.SA201B_DevicePlugin.IsStandAlone;
             // A null or empty product URL from the shared product info falls back to the fixed
             // link below.
             ProductInfoUrl = string.IsNullOrEmpty(Shared.ThorlabsProduct.ProductInfoUrl) ?
@@ -768,7 +765,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
 
             try
             {
-                serialNumber = Plugin.Model.SA201B_DeviceDataService._existing_device_list[id].SerialNumber;
+                serialNumber = Model.SA201B_DeviceDataService._existing_device_list[id].SerialNumber;
 
                 // Auto-save is forced off here, before the timer is configured, so setTimer always
                 // receives false at this point.
@@ -915,7 +912,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
         {
             if (device_change_notification_handler_id != 0)
             {
-                Plugin.Plugin.SA201B_DevicePluginEntry._deviceManager.UnregisterDeviceChangeNotification(device_change_notification_handler_id);
+                Plugin.SA201B_DevicePluginEntry._deviceManager.UnregisterDeviceChangeNotification(device_change_notification_handler_id);
                 // This checks the result of the preceding device-manager call. If it throws, the
                 // id is not cleared, so a later call tries to unregister the same handler again.
                 ErrorHandler.ThrowException(new HandleRef(), string.Empty);

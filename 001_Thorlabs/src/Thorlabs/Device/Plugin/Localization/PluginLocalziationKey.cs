@@ -1,0 +1,13 @@
+namespace Thorlabs.Device.Plugin.Localization
+{
+    /// <summary>
+    /// Keys of the plugin's strings; each member name is a Key in Localization/en.xml.
+    /// </summary>
+    public enum PluginLocalziationKey
+    {
+        SaveProfileSucceeded,
+        SaveProfileFailed,
+        LoadProfileSucceeded,
+        LoadProfileFailed
+    }
+}

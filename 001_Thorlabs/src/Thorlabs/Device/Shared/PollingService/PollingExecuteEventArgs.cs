@@ -1,0 +1,11 @@
+using System;
+
+namespace Thorlabs.Device.Shared.PollingService
+{
+    /// <summary>
+    /// Arguments of a polling round.
+    /// </summary>
+    public class PollingExecuteEventArgs : EventArgs
+    {
+    }
+}
