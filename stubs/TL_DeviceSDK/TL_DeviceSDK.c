@@ -2,8 +2,7 @@
  * Stand-in for the vendor's native TL_DeviceSDK.dll and for SA201B devices behind it, built for the
  * tests only (as libTL_DeviceSDK.dll.so, the file .NET loads for "TL_DeviceSDK.dll" on Linux).
  * It reports one plugin module (vendor 0x1313, product 0x100A). Its devices are the serial numbers
- * its caller sets with TLStub_SetDevices (tests) or, when the plugin manager opens, with the
- * environment variable TL_DEVICESDK_STUB_SERIALS; there are none before that. Each device keeps the
+ * its caller sets with TLStub_SetDevices (tests only); there are none before that. Each device keeps the
  * parameters, arrays and commands the SA201B plugin names, answers commands with HID reports
  * (called on the caller's thread) and keeps the last error per handle for GetError.
  */
@@ -13,7 +12,6 @@
 #include <pthread.h>
 #include <stdint.h>
 #include <stdio.h>
-#include <stdlib.h>
 #include <string.h>
 
 #define N(a) ((int)(sizeof(a) / sizeof((a)[0])))
@@ -72,7 +70,8 @@ typedef struct {
 	char sn[32];
 	unsigned char val[N(PARAMS)][4];
 	unsigned char arr[N(ARRAYS)][64];
-	char slot_name[SLOTS][32];          /* "" = empty slot */
+	int slot_used[SLOTS];
+	char slot_name[SLOTS][32];
 	unsigned char slot_val[SLOTS][N(PARAMS)][4];
 	void (*hid)(unsigned char report_id);
 	uint32_t hid_id;
@@ -131,12 +130,18 @@ static void put(char* buf, int* size, const char* s) {
 	}
 }
 
+/* The device of a handle, or NULL; leaves its error as it is. */
+static Device* device(void* h) {
+	for (int i = 0; i < N(devs); i++)
+		if (h == &devs[i] && devs[i].used) return &devs[i];
+	return NULL;
+}
+
 /* Starts a call on a device handle: clears its error, or sets one and returns NULL. */
 static Device* dev_of(void* h) {
-	for (int i = 0; i < N(devs); i++)
-		if (h == &devs[i] && devs[i].used) { set_error(h, NULL); return &devs[i]; }
-	set_error(h, "Invalid device handle");
-	return NULL;
+	Device* d = device(h);
+	set_error(h, d ? NULL : "Invalid device handle");
+	return d;
 }
 
 static Device* open_dev(void* h) {
@@ -177,9 +182,11 @@ static void set_text(Device* d, const char* name, const char* s) {
 	strncpy((char*)d->arr[i], s, ARRAYS[i].size - 1);
 }
 
-static void defaults(Device* d) {
+/* settings_only: only the settings that report 128 carries. */
+static void defaults(Device* d, int settings_only) {
 	for (int i = 0; i < N(PARAMS); i++) {
 		float f = (float)PARAMS[i].def;
+		if (settings_only && !PARAMS[i].setting) continue;
 		if (PARAMS[i].size == 4) memcpy(d->val[i], &f, 4);
 		else set_u(d, PARAMS[i].name, (unsigned)PARAMS[i].def);
 	}
@@ -214,12 +221,13 @@ static void profile_report(Device* d, unsigned op, unsigned index, const char* n
 
 static void cmd_get_profile_name(Device* d) {
 	int s = slot_of(d);
-	if (s >= 0) profile_report(d, GET_NAME_OP, s + 1, d->slot_name[s][0] ? d->slot_name[s] : "-----");
+	if (s >= 0) profile_report(d, GET_NAME_OP, s + 1, d->slot_used[s] ? d->slot_name[s] : "-----");
 }
 
 static void cmd_save_profile(Device* d) {
 	int s = slot_of(d);
 	if (s < 0) return;
+	d->slot_used[s] = 1;
 	memcpy(d->slot_name[s], d->arr[AIDX("profile_data")], sizeof d->slot_name[s] - 1);
 	memcpy(d->slot_val[s], d->val, sizeof d->val);
 	profile_report(d, UPDATE_NAME_OP, s + 1, d->slot_name[s]);
@@ -228,7 +236,7 @@ static void cmd_save_profile(Device* d) {
 static void cmd_load_profile(Device* d) {
 	int s = slot_of(d);
 	if (s < 0) return;
-	if (!d->slot_name[s][0]) { set_error(d, "Profile slot is empty"); return; }
+	if (!d->slot_used[s]) { set_error(d, "Profile slot is empty"); return; }
 	for (int i = 0; i < N(PARAMS); i++)
 		if (PARAMS[i].setting) memcpy(d->val[i], d->slot_val[s][i], 4);
 	set_u(d, "ActiveCfg", s + 1);
@@ -240,6 +248,7 @@ static void cmd_load_profile(Device* d) {
 static void cmd_clear_profile(Device* d) {
 	int s = slot_of(d);
 	if (s < 0) return;
+	d->slot_used[s] = 0;
 	d->slot_name[s][0] = 0;
 	if (get_u(d, "ActiveCfg") == (unsigned)s + 1) {
 		set_u(d, "ActiveCfg", 0);
@@ -256,7 +265,7 @@ static void cmd_save(Device* d) {
 }
 
 static void cmd_restore_default(Device* d) {
-	defaults(d);
+	defaults(d, 1);
 	report(d, REPORT_SETTINGS);
 }
 
@@ -272,7 +281,7 @@ static void init_device(Device* d, const char* sn) {
 	memset(d, 0, sizeof *d);
 	d->used = 1;
 	snprintf(d->sn, sizeof d->sn, "%s", sn);
-	defaults(d);
+	defaults(d, 0);
 	set_text(d, "manufacturerName", "Thorlabs");
 	set_text(d, "productName", "SA201B");
 	set_text(d, "serialNumber", d->sn);
@@ -314,9 +323,7 @@ void TLStub_SetDevices(const char* serials) {
 /* ---- plugin manager ---- */
 
 void OpenPluginManager(void) {
-	const char* serials = getenv("TL_DEVICESDK_STUB_SERIALS");
 	set_error(NULL, NULL);
-	if (serials) TLStub_SetDevices(serials);
 }
 
 void RegisterDeviceChangeNotification(void (*eventHandler)(void* notification_param), uint32_t* handlerID) {
@@ -435,7 +442,7 @@ int CloseDevice(void* hDev) {
 
 void GetParameterHandle(void* hDev, const char* parameter_name, void** hParam) {
 	int i = PIDX(parameter_name);
-	*hParam = dev_of(hDev) && i >= 0 ? (void*)&PARAMS[i] : NULL;
+	*hParam = device(hDev) && i >= 0 ? (void*)&PARAMS[i] : NULL;
 }
 
 void GetParameterProperty(void* hParam, char* param_name, char* param_unit, char* data_type, int* access_mode, int* data_size, int* channels) {
@@ -500,7 +507,7 @@ void SetParameterValueToDevice(void* hDev, void* hParam, int channel_id, void* v
 
 void GetArrayHandle(void* hDev, const char* array_name, void** hArray) {
 	int i = AIDX(array_name);
-	*hArray = dev_of(hDev) && i >= 0 ? (void*)&ARRAYS[i] : NULL;
+	*hArray = device(hDev) && i >= 0 ? (void*)&ARRAYS[i] : NULL;
 }
 
 void GetArrayProperty(void* hArray, char* array_name, char* array_unit, char* data_type, int* dimensions, int* size1, int* size2, int* size3, int* total_bytes) {
@@ -538,7 +545,7 @@ void SetArrayDataToDevice(void* hDev, void* hArray, int channel_id, void* buffer
 
 void GetCommandHandle(void* hDev, const char* command_name, void** hCommand) {
 	int i = find(command_name, COMMANDS, N(COMMANDS), sizeof COMMANDS[0]);
-	*hCommand = dev_of(hDev) && i >= 0 ? (void*)&COMMANDS[i] : NULL;
+	*hCommand = device(hDev) && i >= 0 ? (void*)&COMMANDS[i] : NULL;
 }
 
 void ExecuteCommand(void* hDev, void* hCommand, int channel_id) {

@@ -61,6 +61,12 @@ namespace SA201B.Tests
             AssertRoundTrip("knobTimeout", (ushort)45, (ushort)0);
             AssertRoundTrip("sweepMode", (byte)1, (byte)0);
             AssertRoundTrip("AmplitudeScaling", 0.25f, 0f);
+
+            // A box reused from a read of another type comes back as that type, as the view model's
+            // report readers expect.
+            object reused = (ushort)0;
+            DeviceService.GetParameterValueFromDevice(_device, new ParameterObj(_device, "sweepMode"), _TLDeviceChannel.NO_CHANNEL, ref reused);
+            Assert.Equal((ushort)1, reused);
         }
 
         [Fact]

@@ -12,14 +12,19 @@ namespace Thorlabs.Device.Plugin.Plugin
     /// </summary>
     public class PluginBootstrapper
     {
+        private static IUnityContainer container;
+
         /// <summary>
-        /// Registers one EventAggregator and one RibbonContentEventHandler. The handler is built on
-        /// its first resolve, after the locator is set, because its static fields resolve the
-        /// aggregator through the locator.
+        /// Registers one EventAggregator and one RibbonContentEventHandler, once per process, since
+        /// the view model and the handler keep the first aggregator in static fields. The handler
+        /// is built on its first resolve, after the locator is set, because its static fields
+        /// resolve the aggregator through the locator.
         /// </summary>
         public void Run()
         {
-            IUnityContainer container = new UnityContainer();
+            if (container != null)
+                return;
+            container = new UnityContainer();
             container.RegisterInstance(new EventAggregator());
             container.RegisterSingleton<RibbonContentEventHandler>();
             UnityServiceLocatorAdapter locator = new UnityServiceLocatorAdapter(container);
