@@ -1,6 +1,9 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
+using CommonServiceLocator;
+using Prism.Events;
+using Thorlabs.Device.Shared.Event;
 using Thorlabs.Device.Plugin.Plugin;
 using Thorlabs.PluginInterfaces;
 
@@ -8,7 +11,8 @@ namespace SA201B.Host
 {
     /// <summary>
     /// The host application's part in its shortest form: finds the SA201B devices, creates the
-    /// plugin, connects the first device and shows the plugin's two views in one window.
+    /// plugin, connects the first device and shows the plugin's two views in one window, under a
+    /// ribbon whose Save Profile and Load Profile buttons publish the host's profile events.
     /// </summary>
     public static class Program
     {
@@ -31,6 +35,17 @@ namespace SA201B.Host
             plugin.GetControler().Connect(serialNo);
 
             DockPanel panel = new DockPanel();
+            // The ribbon publishes on the EventAggregator that the plugin registered.
+            EventAggregator eventAggregator = ServiceLocator.Current.GetInstance<EventAggregator>();
+            Button saveProfile = new Button { Content = "Save Profile" };
+            saveProfile.Click += (s, e) => eventAggregator.GetEvent<SaveProfileEvent>().Publish("");
+            Button loadProfile = new Button { Content = "Load Profile" };
+            loadProfile.Click += (s, e) => eventAggregator.GetEvent<LoadProfileEvent>().Publish("");
+            StackPanel ribbon = new StackPanel { Orientation = Orientation.Horizontal };
+            ribbon.Children.Add(saveProfile);
+            ribbon.Children.Add(loadProfile);
+            DockPanel.SetDock(ribbon, Dock.Top);
+            panel.Children.Add(ribbon);
             FrameworkElement topView = plugin.GetPluginUI().GetTopView();
             DockPanel.SetDock(topView, Dock.Top);
             panel.Children.Add(topView);

@@ -73,6 +73,7 @@ namespace TL_WPF_UserControls.UserControlClasses
                 case _TrackBackgroundStyle.SolidBrush:
                     break;
                 case _TrackBackgroundStyle.LinearGradientFill:
+                    (d as TL_TickLabeledSlider).CalculateLinearGradient(d);
                     break;
             }
         }
@@ -276,7 +277,7 @@ namespace TL_WPF_UserControls.UserControlClasses
             if (ApplyUserTickLabels && UserTickLabels != null)
                 ThumbToolTip = UserTickLabels[flag];
             else
-                ThumbToolTip = Value.ToString();
+                ThumbToolTip = Value.ToString(_formatString);
 
             // Called after _tickBar is assigned, because label changes made before the template
             // existed were skipped while _tickBar was null.
@@ -292,7 +293,7 @@ namespace TL_WPF_UserControls.UserControlClasses
             if (ApplyUserTickLabels && UserTickLabels != null)
                 ThumbToolTip = UserTickLabels[flag];
             else
-                ThumbToolTip = newValue.ToString();
+                ThumbToolTip = newValue.ToString(_formatString);
         }
         private static void OnDragStartedEvent(object sender, DragStartedEventArgs e)
         {
@@ -321,7 +322,7 @@ namespace TL_WPF_UserControls.UserControlClasses
 
         /// <summary>
         /// Replaces TrackBackground outright, so any brush set earlier is lost while the gradient
-        /// style is active. The orientation is read only when a colour changes, so switching
+        /// style is active. The orientation is read only when a colour or the style changes, so switching
         /// orientation later keeps the old direction.
         /// </summary>
         private void CalculateLinearGradient(DependencyObject d)

@@ -27,6 +27,10 @@ namespace Thorlabs.Device.Plugin.Model
         /// </summary>
         public static Dictionary<string, TL_Device> _existing_device_list = new Dictionary<string, TL_Device>();
 
+        // The factors and gains of the view model's selection positions, in their lists' order.
+        private static readonly int[] SweepExpansionFactors = { 1, 2, 5, 10, 20, 50, 100 };
+        private static readonly int[] PDAmpGains = { 10000, 100000, 1000000 };
+
 
         public SA201B_DeviceDataService()
         {
@@ -45,7 +49,7 @@ namespace Thorlabs.Device.Plugin.Model
         {
             if (IsConnected) //Only when my device is connected, do I disconnect it.
             {
-                // The queue thread is stopped before the handle is released.
+                // The service takes no more calls before the handle is released.
                 StopQueueThread();
 
                 // If the view model reports the device as not operable, CloseDevice is skipped and
@@ -124,7 +128,10 @@ namespace Thorlabs.Device.Plugin.Model
         [ExportAction]
         public void SetSweepExpansion([Parameter(Name = "Sweep_Expansion", Min = 1, Max = 100, Unit = "")] int sweep_expansion)
         {
-            InvokeAsync(() => _main_vm.SweepExpansionSel = (UInt16)sweep_expansion);
+            // The factor selects its position in the 1X...100X list; any other value changes nothing.
+            int sel = Array.IndexOf(SweepExpansionFactors, sweep_expansion);
+            if (sel >= 0)
+                InvokeAsync(() => _main_vm.SweepExpansionSel = (UInt16)sel);
         }
 
         [ExportAction(Unit = "")]
@@ -134,7 +141,7 @@ namespace Thorlabs.Device.Plugin.Model
 
             Invoke(() =>
             {
-                sweep_expansion = _main_vm.SweepExpansionSel;
+                sweep_expansion = _main_vm.SweepExpansion_ActualValue;
                 return 0;
             });
 
@@ -144,7 +151,10 @@ namespace Thorlabs.Device.Plugin.Model
         [ExportAction]
         public void SetPDAmpGain([Parameter(Name = "PD_Amp_Gain", Min = 10000, Max = 1000000, Unit = "")] int pd_amp_gain)
         {
-            InvokeAsync(() => _main_vm.PDAmpGain = (UInt16)pd_amp_gain);
+            // The gain selects its position in the 10K/100K/1M list; any other value changes nothing.
+            int sel = Array.IndexOf(PDAmpGains, pd_amp_gain);
+            if (sel >= 0)
+                InvokeAsync(() => _main_vm.PDAmpGain = (UInt16)sel);
         }
 
         [ExportAction(Unit = "")]
@@ -154,7 +164,7 @@ namespace Thorlabs.Device.Plugin.Model
 
             Invoke(() =>
             {
-                pd_amp_gain = _main_vm.PDAmpGain;
+                pd_amp_gain = PDAmpGains[_main_vm.PDAmpGain];
                 return 0;
             });
 

@@ -657,7 +657,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                   {
                       // Opens the PDF with the shell's default viewer; Path.Combine receives one
                       // already joined string.
-                      Process.Start(Path.Combine(this._documentationDirBase + "\\Pockels Cell Driver Software Operation Manual.pdf"));
+                      Process.Start(Path.Combine(this._documentationDirBase + "\\SA201B Software Operation Manual.pdf"));
                   }
                     )
                     );

@@ -1,18 +1,15 @@
 using System;
-using System.Collections.Concurrent;
-using System.Threading;
-using System.Threading.Tasks;
+using System.Windows;
 
 namespace Thorlabs.Device.Shared.DeviceDataService
 {
     /// <summary>
-    /// Base of a device's data service. While a device is open, one queue thread runs the calls
-    /// given to Invoke and InvokeAsync one after another, in order.
+    /// Base of a device's data service. While a device is open, the calls given to Invoke and
+    /// InvokeAsync run on the application's dispatcher (the view model's thread), in order.
     /// </summary>
     public abstract class DataService
     {
-        private BlockingCollection<Action> queue;
-        private Thread queueThread;
+        private volatile bool isOpenForCalls;
 
         /// <summary>
         /// Handle of the open device; -1 while none is open.
@@ -31,65 +28,39 @@ namespace Thorlabs.Device.Shared.DeviceDataService
         public abstract int TryCloseDevice();
 
         /// <summary>
-        /// Starts the queue thread; does nothing when it already runs.
+        /// Opens the service for calls.
         /// </summary>
         protected void StartQueueThread()
         {
-            if (queue != null)
-                return;
-            BlockingCollection<Action> calls = new BlockingCollection<Action>();
-            queueThread = new Thread(() =>
-            {
-                foreach (Action call in calls.GetConsumingEnumerable())
-                    call();
-            });
-            queueThread.IsBackground = true;
-            queueThread.Name = "DataService queue";
-            queue = calls;
-            queueThread.Start();
+            isOpenForCalls = true;
         }
 
         /// <summary>
-        /// Takes no more calls and waits until the ones already queued have run.
+        /// Closes the service for calls; a call after this throws.
         /// </summary>
         protected void StopQueueThread()
         {
-            if (queue == null)
-                return;
-            queue.CompleteAdding();
-            queueThread.Join();
-            queue = null;
-            queueThread = null;
+            isOpenForCalls = false;
         }
 
         /// <summary>
-        /// Runs the call on the queue thread and returns its result after it ran. An exception of
+        /// Runs the call on the dispatcher and returns its result after it ran. An exception of
         /// the call is thrown here.
         /// </summary>
         protected T Invoke<T>(Func<T> call)
         {
-            TaskCompletionSource<T> done = new TaskCompletionSource<T>();
-            Enqueue(() =>
-            {
-                try
-                {
-                    done.SetResult(call());
-                }
-                catch (Exception e)
-                {
-                    done.SetException(e);
-                }
-            });
-            return done.Task.GetAwaiter().GetResult();
+            CheckOpenForCalls();
+            return Application.Current.Dispatcher.Invoke(call);
         }
 
         /// <summary>
-        /// Queues the call and returns at once. An exception of the call has no caller to go to
-        /// and is dropped, so the queue thread keeps running.
+        /// Queues the call on the dispatcher and returns at once. An exception of the call has no
+        /// caller to go to and is dropped.
         /// </summary>
         protected void InvokeAsync(Action call)
         {
-            Enqueue(() =>
+            CheckOpenForCalls();
+            Application.Current.Dispatcher.BeginInvoke(new Action(() =>
             {
                 try
                 {
@@ -98,18 +69,16 @@ namespace Thorlabs.Device.Shared.DeviceDataService
                 catch (Exception)
                 {
                 }
-            });
+            }));
         }
 
         /// <summary>
-        /// Throws InvalidOperationException when no queue thread runs or it is stopping.
+        /// Throws InvalidOperationException when the service is closed for calls.
         /// </summary>
-        private void Enqueue(Action call)
+        private void CheckOpenForCalls()
         {
-            BlockingCollection<Action> calls = queue;
-            if (calls == null)
+            if (!isOpenForCalls)
                 throw new InvalidOperationException("No device is open.");
-            calls.Add(call);
         }
     }
 }
