@@ -67,6 +67,11 @@ namespace SA201B.Tests
             object reused = (ushort)0;
             DeviceService.GetParameterValueFromDevice(_device, new ParameterObj(_device, "sweepMode"), _TLDeviceChannel.NO_CHANNEL, ref reused);
             Assert.Equal((ushort)1, reused);
+
+            // A range read into sbyte boxes signed values: the byte 0xFF reads as -1.
+            object min = (sbyte)0, max = (sbyte)0;
+            new ParameterObj(_device, "sweepMode").GetParameterRange(_TLDeviceChannel.NO_CHANNEL, ref min, ref max, 1);
+            Assert.Equal((sbyte)-1, max);
         }
 
         [Fact]

@@ -101,6 +101,17 @@ namespace SA201B.Tests
         }
 
         [Fact]
+        public void InvokeActions_FailWhileNoDeviceIsOpen()
+        {
+            SA201B_DeviceSDK sdk = new SA201B_DeviceSDK(new SA201B_DeviceDataService());
+
+            // The data service's failure reaches the caller (here, without WPF, it fails even
+            // before it finds the service closed) instead of reading as 0 or as applied.
+            Assert.ThrowsAny<Exception>(() => sdk.InvokeQueryAction("GetDCOffset", out double _));
+            Assert.ThrowsAny<Exception>(() => sdk.InvokeNonQueryAction("SetDCOffset", 1.5));
+        }
+
+        [Fact]
         public void TryOpenDevice_OpensOnlyADeviceListedByTheLastScan()
         {
             new SA201B_DevicePluginEntry().GetAvailableDevices();

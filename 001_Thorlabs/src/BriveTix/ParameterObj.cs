@@ -127,7 +127,7 @@ namespace BriveTix {
 		/// The runtime type of the value passed in as min picks the native size: byte and sbyte use
 		/// 1, short and ushort use 2, int, uint and float use 4, and double uses 8.
 		/// size_of_variable is not used. min must not be null, because GetType runs outside the
-		/// try. Any other type leaves min and max unchanged.
+		/// try. Any other type leaves min and max unchanged. A failing read throws.
 		/// </summary>
 		public void GetParameterRange( _TLDeviceChannel channel_id, ref object min, ref object max, int size_of_variable ) {
 
@@ -182,8 +182,8 @@ namespace BriveTix {
 							Marshal.Copy( min_ptr, _m, 0, _m.Length );
 							Marshal.Copy( max_ptr, _M, 0, _M.Length );
 
-							min = _m[0];
-							max = _M[0];
+							min = (sbyte)_m[0];
+							max = (sbyte)_M[0];
 
 							Marshal.FreeHGlobal( min_ptr );
 							Marshal.FreeHGlobal( max_ptr );
@@ -315,6 +315,7 @@ namespace BriveTix {
 
 				} catch ( Exception fault ) {
 					string exceptionMsg = fault.Message;
+					throw;
 				}
 			}
 		}

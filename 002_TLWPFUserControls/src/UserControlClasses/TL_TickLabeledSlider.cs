@@ -34,6 +34,7 @@ namespace TL_WPF_UserControls.UserControlClasses
     public class TL_TickLabeledSlider : Slider
     {
         private TickBar _tickBar;
+        private NotifyCollectionChangedEventHandler _userTickLabelsChangedHandler;
         /// <summary>
         /// Starts as "F0" to match the DecimalPlace default of 0, because the change callback does
         /// not run for a default value; DecimalPlace 2 gives "F2".
@@ -199,6 +200,8 @@ namespace TL_WPF_UserControls.UserControlClasses
         private static void OnUserTickLabelsChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             TL_TickLabeledSlider s = d as TL_TickLabeledSlider;
+            // The handler added to the old collection, kept so that it can be removed below.
+            NotifyCollectionChangedEventHandler oldHandler = s._userTickLabelsChangedHandler;
 
             // Add CollectionChanged handler
             if (e.NewValue != null)
@@ -207,14 +210,14 @@ namespace TL_WPF_UserControls.UserControlClasses
                 // sender, not the collection. Adding, removing or replacing labels then refreshes
                 // the tick bar.
                 if (e.NewValue is INotifyCollectionChanged)
-                    (e.NewValue as INotifyCollectionChanged).CollectionChanged += (ss, ee) => UserTickLabels_CollectionChanged(s, ee, (IEnumerable<string>)e.NewValue);
+                    (e.NewValue as INotifyCollectionChanged).CollectionChanged += s._userTickLabelsChangedHandler = (ss, ee) => UserTickLabels_CollectionChanged(s, ee, (IEnumerable<string>)e.NewValue);
             }
 
             // Remove CollectionChanged handler
             if (e.OldValue != null)
             {
                 if (e.OldValue is INotifyCollectionChanged)
-                    (e.OldValue as INotifyCollectionChanged).CollectionChanged -= (ss, ee) => UserTickLabels_CollectionChanged(s, ee, (IEnumerable<string>)e.OldValue);
+                    (e.OldValue as INotifyCollectionChanged).CollectionChanged -= oldHandler;
             }
         }
         private static void UserTickLabels_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e, IEnumerable<string> eNewValue)

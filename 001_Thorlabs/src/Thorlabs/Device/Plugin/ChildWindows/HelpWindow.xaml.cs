@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Windows;
 using System.Windows.Navigation;
+using Thorlabs.Device.Plugin.ViewModel;
 
 namespace Thorlabs.Device.Plugin.ChildWindows
 {
@@ -36,7 +37,8 @@ namespace Thorlabs.Device.Plugin.ChildWindows
 
         /// <summary>
         /// The link's absolute URI is handed to the shell, which opens it with the default handler.
-        /// If starting it throws, the exception is dropped and e.Handled stays false.
+        /// If starting it throws, the error goes to the view model's status list and e.Handled
+        /// stays false.
         /// </summary>
         private void Hyperlink_RequestNavigate(object sender, RequestNavigateEventArgs e)
         {
@@ -50,6 +52,7 @@ namespace Thorlabs.Device.Plugin.ChildWindows
             catch (Exception ex)
             {
                 String _message = ex.Message;
+                (DataContext as MainContentViewModel)?.ErrorHandle(ex);
             }
         }
 
@@ -126,11 +129,12 @@ namespace Thorlabs.Device.Plugin.ChildWindows
                 }
 
                 // This is reached only when no Process.Start threw. Any exception, such as a
-                // missing manual, skips it and is ignored.
+                // missing manual, skips it and goes to the view model's status list.
                 e.Handled = true;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                (DataContext as MainContentViewModel)?.ErrorHandle(ex);
             }
         }
     }

@@ -89,16 +89,17 @@ namespace Thorlabs.Device.Plugin.EventHandler
                 return 1;
             }
 
-            using (var file = new FileStream(sfd.FileName, FileMode.Create))
+            // Opening the file is inside the try too, so a read-only or locked file is a failure.
+            try
             {
-                try
+                using (var file = new FileStream(sfd.FileName, FileMode.Create))
                 {
                     writer.Serialize(file, profile);
                 }
-                catch (Exception)
-                {
-                    return 1;
-                }
+            }
+            catch (Exception)
+            {
+                return 1;
             }
             // The folder is remembered only after a successful write.
             currentDirectory = sfd.FileName.Substring(0, sfd.FileName.LastIndexOf('\\'));
@@ -146,19 +147,19 @@ namespace Thorlabs.Device.Plugin.EventHandler
                 return -1;
             }
 
-            using (var file = new FileStream(ofd.FileName, FileMode.Open, FileAccess.Read, FileShare.Read))
+            try
             {
-                try
+                using (var file = new FileStream(ofd.FileName, FileMode.Open, FileAccess.Read, FileShare.Read))
                 {
-                    // Any deserialization error, such as malformed XML or a wrong root type, is
-                    // reported as failure 1.
+                    // Any error opening or deserializing the file, such as a locked file, malformed
+                    // XML or a wrong root type, is reported as failure 1.
                     profile = (DeviceProfileModel)serializer.Deserialize(file);
                 }
-                catch (Exception)
-                {
-                    profile = null;
-                    return 1;
-                }
+            }
+            catch (Exception)
+            {
+                profile = null;
+                return 1;
             }
 
             currentDirectory = ofd.FileName.Substring(0, ofd.FileName.LastIndexOf('\\'));

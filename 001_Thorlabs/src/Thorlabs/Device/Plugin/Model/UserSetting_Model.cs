@@ -268,22 +268,22 @@ namespace Thorlabs.Device.Plugin.Model
 
                 if (_pDAmpGain.Equals("10K") || _pDAmpGain.Equals("10k"))
                 {
-                    _pDAmpGainValue = 0;
+                    PDAmpGainValue = 0;
                     return;
                 }
                 else if (_pDAmpGain.Equals("100K") || _pDAmpGain.Equals("100k"))
                 {
-                    _pDAmpGainValue = 1;
+                    PDAmpGainValue = 1;
                     return;
                 }
                 else if (_pDAmpGain.Equals("1M") || _pDAmpGain.Equals("1m"))
                 {
-                    _pDAmpGainValue = 2;
+                    PDAmpGainValue = 2;
                     return;
                 }
                 else
                 {
-                    _pDAmpGainValue = 0;
+                    PDAmpGainValue = 0;
                     return;
                 }
             }

@@ -59,9 +59,9 @@ namespace Thorlabs.Device.Plugin.Plugin
             }
             // Registry32 reads the 32-bit view even in a 64-bit process, where the installer entry
             // is written.
-            var software32BitsRegKey = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, Microsoft.Win32.RegistryView.Registry32);
+            using var software32BitsRegKey = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, Microsoft.Win32.RegistryView.Registry32);
             var registryBaseKeyPath = $@"Software\Thorlabs\{ThorlabsProduct.ProductName}";
-            Microsoft.Win32.RegistryKey thorlabsRegKey = software32BitsRegKey.OpenSubKey(registryBaseKeyPath);
+            using Microsoft.Win32.RegistryKey thorlabsRegKey = software32BitsRegKey.OpenSubKey(registryBaseKeyPath);
             if (thorlabsRegKey != null)
             {
                 string appPath = System.Convert.ToString(thorlabsRegKey.GetValue($@"AppPath"));

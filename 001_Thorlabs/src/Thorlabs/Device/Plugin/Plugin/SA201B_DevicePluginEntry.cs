@@ -204,6 +204,9 @@ namespace Thorlabs.Device.Plugin.Plugin
                             catch (Exception ex)
                             {
                                 ex.ToString();
+                                // A device whose handle reports an error is skipped like any
+                                // other failing device.
+                                throw;
                             }
                             string sn                               = TL_Dev.SerialNumber;
                             string temp;

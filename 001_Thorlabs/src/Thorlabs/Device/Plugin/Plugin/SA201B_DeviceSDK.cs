@@ -24,8 +24,8 @@ namespace Thorlabs.Device.Plugin.Plugin
         }
 
         /// <summary>
-        /// Unknown action names give 0. An exception from the data service is swallowed and also
-        /// leaves 0.
+        /// Unknown action names give 0. An exception from the data service, such as no device
+        /// being open, reaches the caller.
         /// </summary>
         public override void InvokeQueryAction(string actionName, out double returnValue)
         {
@@ -59,8 +59,9 @@ namespace Thorlabs.Device.Plugin.Plugin
                         break;
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
+                throw;
             }
         }
 
@@ -80,8 +81,8 @@ namespace Thorlabs.Device.Plugin.Plugin
       
 
         /// <summary>
-        /// Unknown action names are ignored, and exceptions are swallowed, so the caller gets no
-        /// sign that a set failed.
+        /// Unknown action names are ignored. An exception from the data service reaches the caller,
+        /// so a failed set is not taken as applied.
         /// </summary>
         public override void InvokeNonQueryAction(string actionName, double paramValue)
         {
@@ -111,8 +112,9 @@ namespace Thorlabs.Device.Plugin.Plugin
                         break;
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
+                throw;
             }
         }
 

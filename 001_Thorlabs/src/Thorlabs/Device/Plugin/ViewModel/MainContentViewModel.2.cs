@@ -397,15 +397,20 @@ namespace Thorlabs.Device.Plugin.ViewModel
 				// the bytes are in the managed array.
 				byte[] value = new byte[_hActiveCfgName.Size1];
 				IntPtr p_value = Marshal.AllocHGlobal(value.Length);
-				DeviceService.GetArrayDataFromDevice(_sa201b_DeviceDataService._hDevice, _hActiveCfgName, _TLDeviceChannel.NO_CHANNEL, p_value);
-				Marshal.Copy(p_value, value, 0, value.Length);
+				try
+				{
+					DeviceService.GetArrayDataFromDevice(_sa201b_DeviceDataService._hDevice, _hActiveCfgName, _TLDeviceChannel.NO_CHANNEL, p_value);
+					Marshal.Copy(p_value, value, 0, value.Length);
+				}
+				finally
+				{
+					Marshal.FreeHGlobal(p_value);
+				}
 				_cfgName = Encoding.UTF8.GetString(value, 0, value.Length);
 
 				// The device will return a name followed by '\0' and some random characters. It causes issue to extract only the 
 				// name. Therefore, we need to return from _cfgName from the begining until the first '\0'.
 				_cfgName = _cfgName.Split(new[] { '\0' }, 2)[0];
-
-				Marshal.FreeHGlobal(p_value);
 				try
 				{
 					// The name is kept only if a file at that path can be read. Any failure leaves

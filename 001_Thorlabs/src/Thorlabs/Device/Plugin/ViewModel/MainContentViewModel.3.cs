@@ -98,14 +98,20 @@ namespace Thorlabs.Device.Plugin.ViewModel
                         // and then released with FreeHGlobal.
                         byte[] manufactureName = new byte[_hManufactureName.Size1];
                         IntPtr pBuffer = Marshal.AllocHGlobal(manufactureName.Length);
-                        DeviceService.GetArrayDataFromDevice(_sa201b_DeviceDataService._hDevice, _hManufactureName, _TLDeviceChannel.NO_CHANNEL, pBuffer);
-                        Marshal.Copy(pBuffer, manufactureName, 0, manufactureName.Length);
+                        try
+                        {
+                            DeviceService.GetArrayDataFromDevice(_sa201b_DeviceDataService._hDevice, _hManufactureName, _TLDeviceChannel.NO_CHANNEL, pBuffer);
+                            Marshal.Copy(pBuffer, manufactureName, 0, manufactureName.Length);
+                        }
+                        finally
+                        {
+                            Marshal.FreeHGlobal(pBuffer);
+                        }
                         _manufacturer = Encoding.UTF8.GetString(manufactureName, 0, manufactureName.Length);
                         // The device fills a fixed Size1-byte buffer, so only the text before the
                         // first NUL is kept. For example, bytes "ABC\0\0" give "ABC". If no NUL is
                         // present, the whole buffer is decoded.
                         _manufacturer = _manufacturer.Split(new char[] { (Char)0x00 }, 2)[0];
-                        Marshal.FreeHGlobal(pBuffer);
 
                         OnPropertyChanged("Manufacturer");
                     }
@@ -114,11 +120,17 @@ namespace Thorlabs.Device.Plugin.ViewModel
                     {
                         byte[] productName = new byte[_hProductName.Size1];
                         IntPtr pBuffer = Marshal.AllocHGlobal(productName.Length);
-                        DeviceService.GetArrayDataFromDevice(_sa201b_DeviceDataService._hDevice, _hProductName, _TLDeviceChannel.NO_CHANNEL, pBuffer);
-                        Marshal.Copy(pBuffer, productName, 0, productName.Length);
+                        try
+                        {
+                            DeviceService.GetArrayDataFromDevice(_sa201b_DeviceDataService._hDevice, _hProductName, _TLDeviceChannel.NO_CHANNEL, pBuffer);
+                            Marshal.Copy(pBuffer, productName, 0, productName.Length);
+                        }
+                        finally
+                        {
+                            Marshal.FreeHGlobal(pBuffer);
+                        }
                         _productName = Encoding.UTF8.GetString(productName, 0, productName.Length);
                         _productName = _productName.Split(new char[] { (Char)0x00 }, 2)[0];
-                        Marshal.FreeHGlobal(pBuffer);
 
                         OnPropertyChanged("ProductName");
                     }
@@ -237,8 +249,15 @@ namespace Thorlabs.Device.Plugin.ViewModel
                     // Size1 of at least 8.
                     byte[] errors = new byte[_hErrors.Size1];
                     IntPtr buffer = Marshal.AllocHGlobal(errors.Length);
-                    DeviceService.GetArrayDataFromDevice(_sa201b_DeviceDataService._hDevice, _hErrors, _TLDeviceChannel.NO_CHANNEL, buffer);
-                    Marshal.Copy(buffer, errors, 0, errors.Length);
+                    try
+                    {
+                        DeviceService.GetArrayDataFromDevice(_sa201b_DeviceDataService._hDevice, _hErrors, _TLDeviceChannel.NO_CHANNEL, buffer);
+                        Marshal.Copy(buffer, errors, 0, errors.Length);
+                    }
+                    finally
+                    {
+                        Marshal.FreeHGlobal(buffer);
+                    }
                     Error1 = errors[0];
                     Error2 = errors[1];
                     Error3 = errors[2];
@@ -312,16 +331,21 @@ namespace Thorlabs.Device.Plugin.ViewModel
                         }
                         ErrorIDs += getErrorID(Error8, 56);
                     }
-
-                    Marshal.FreeHGlobal(buffer);
                 }
                 // error string
                 if (_hErrorString != null)
                 {
                     byte[] errMsg1 = new byte[_hErrorString.Size1];
                     IntPtr buffer = Marshal.AllocHGlobal(errMsg1.Length);
-                    DeviceService.GetArrayDataFromDevice(_sa201b_DeviceDataService._hDevice, _hErrorString, _TLDeviceChannel.NO_CHANNEL, buffer);
-                    Marshal.Copy(buffer, errMsg1, 0, errMsg1.Length);
+                    try
+                    {
+                        DeviceService.GetArrayDataFromDevice(_sa201b_DeviceDataService._hDevice, _hErrorString, _TLDeviceChannel.NO_CHANNEL, buffer);
+                        Marshal.Copy(buffer, errMsg1, 0, errMsg1.Length);
+                    }
+                    finally
+                    {
+                        Marshal.FreeHGlobal(buffer);
+                    }
                     string parsedStr = Encoding.UTF8.GetString(errMsg1, 0, errMsg1.Length);
                     // A status entry is logged only when the device reports a non-zero last error
                     // ID. The message text is cut at its first NUL.
@@ -339,7 +363,6 @@ namespace Thorlabs.Device.Plugin.ViewModel
                             IsStatusListEmpty_Popup = false;
                         }));
                     }
-                    Marshal.FreeHGlobal(buffer);
                 }
             }
             catch (Exception e)
@@ -420,11 +443,17 @@ namespace Thorlabs.Device.Plugin.ViewModel
                 {
                     byte[] friendlyName = new byte[_hFriendlyName.Size1];
                     IntPtr buffer = Marshal.AllocHGlobal(friendlyName.Length);
-                    DeviceService.GetArrayDataFromDevice(_sa201b_DeviceDataService._hDevice, _hFriendlyName, _TLDeviceChannel.NO_CHANNEL, buffer);
-                    Marshal.Copy(buffer, friendlyName, 0, friendlyName.Length);
+                    try
+                    {
+                        DeviceService.GetArrayDataFromDevice(_sa201b_DeviceDataService._hDevice, _hFriendlyName, _TLDeviceChannel.NO_CHANNEL, buffer);
+                        Marshal.Copy(buffer, friendlyName, 0, friendlyName.Length);
+                    }
+                    finally
+                    {
+                        Marshal.FreeHGlobal(buffer);
+                    }
                     string parsedStr = Encoding.UTF8.GetString(friendlyName, 0, friendlyName.Length);
                     parsedStr = parsedStr.Split(new char[] { (Char)0x00 }, 2)[0];
-                    Marshal.FreeHGlobal(buffer);
                     // This assumes _friendlyName is non-null. A notification is raised only when
                     // the device name differs from the cached one, which avoids redundant UI
                     // updates on each poll.
@@ -469,13 +498,18 @@ namespace Thorlabs.Device.Plugin.ViewModel
                     friendlyName[iStrLength] = 0x00; // adding string end for the name when sending it to the device
 
                     IntPtr pBuffer = Marshal.AllocHGlobal(friendlyName.Length);
-                    Marshal.Copy(friendlyName, 0, pBuffer, friendlyName.Length);
+                    try
+                    {
+                        Marshal.Copy(friendlyName, 0, pBuffer, friendlyName.Length);
 
-                    // The whole Size1-byte buffer is written, including the zero padding after the
-                    // name.
-                    DeviceService.SetArrayDataToDevice(_sa201b_DeviceDataService._hDevice, _hFriendlyName, _TLDeviceChannel.NO_CHANNEL, pBuffer);
-
-                    Marshal.FreeHGlobal(pBuffer);
+                        // The whole Size1-byte buffer is written, including the zero padding after the
+                        // name.
+                        DeviceService.SetArrayDataToDevice(_sa201b_DeviceDataService._hDevice, _hFriendlyName, _TLDeviceChannel.NO_CHANNEL, pBuffer);
+                    }
+                    finally
+                    {
+                        Marshal.FreeHGlobal(pBuffer);
+                    }
                 }
                 OnPropertyChanged("FriendlyName");
             }

@@ -573,12 +573,12 @@ namespace Thorlabs.Device.Plugin.ViewModel
             else
             {
                 // These are offline defaults. Each scaled pair (15 and 30) equals its raw pair
-                // (300 and 600) times 0.05. Setting them through the properties with no unit open
-                // sends nothing to the device.
+                // (300 and 600) times 0.05; the limits are scaled like the values. Setting them
+                // through the properties with no unit open sends nothing to the device.
                 DCOffsetMin_uint16 = 0;
                 DCOffsetMax_uint16 = 300;
                 DCOffset_MinLimit = 0;
-                DCOffset_MaxLimit = 300;
+                DCOffset_MaxLimit = 15;
                 DCOffsetMin = 0;
                 DCOffsetMax = 15;
                 SweepExpansion_MinLimit = 0;
@@ -594,7 +594,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                 AmplitudeMin_uint16 = 0;
                 AmplitudeMax_uint16 = 600;
                 Amplitude_MinLimit = 0;
-                Amplitude_MaxLimit = 600;
+                Amplitude_MaxLimit = 30;
                 AmplitudeMin = 0;
                 AmplitudeMax = 30;
             }
@@ -991,19 +991,26 @@ namespace Thorlabs.Device.Plugin.ViewModel
                 {
                     if (IsDeviceOpen)
                     {
-                        uint16Value = 0;
-                        object intValue = uint16Value;
-                        DeviceService.GetParameterValueFromDevice(_sa201b_DeviceDataService._hDevice, _hDCOffset_MinLimit, _TLDeviceChannel.NO_CHANNEL, ref intValue);
-                        uint16Value = Convert.ToUInt16(intValue);
-                        double doubleValue = (double)uint16Value * _dcOffsetScale;
-                        if (_dcOffset_MinLimit != doubleValue)
+                        try
                         {
-                            double dbV = _dcOffset_MinLimit;
-                            _dcOffset_MinLimit = 0;
-                            // Zeroing the field first makes the property setter see a change, so
-                            // the equality guard does not return early and the current slider
-                            // value is written to the device again.
-                            DCOffset_MinLimit = dbV;
+                            uint16Value = 0;
+                            object intValue = uint16Value;
+                            DeviceService.GetParameterValueFromDevice(_sa201b_DeviceDataService._hDevice, _hDCOffset_MinLimit, _TLDeviceChannel.NO_CHANNEL, ref intValue);
+                            uint16Value = Convert.ToUInt16(intValue);
+                            double doubleValue = (double)uint16Value * _dcOffsetScale;
+                            if (_dcOffset_MinLimit != doubleValue)
+                            {
+                                double dbV = _dcOffset_MinLimit;
+                                _dcOffset_MinLimit = double.NaN;
+                                // Setting the field to NaN first makes the property setter see a
+                                // change even for 0, so the equality guard does not return early
+                                // and the current slider value is written to the device again.
+                                DCOffset_MinLimit = dbV;
+                            }
+                        }
+                        catch (Exception ex)
+                        {
+                            ErrorHandle(ex);
                         }
                     }
                 }

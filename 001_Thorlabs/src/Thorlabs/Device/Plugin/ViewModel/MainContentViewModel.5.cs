@@ -34,22 +34,29 @@ namespace Thorlabs.Device.Plugin.ViewModel
 
                 if (!_updateDCOffsetMaxLimitFromSlider && !isInInit && IsDeviceOpen) 
                 {
-                    uint16Value = 0;
-                    object boxedValue = uint16Value;
-                    //Force the SDK to re-read the parameter rather than using the cached value.
-                    DeviceService.GetParameterValueFromDevice(_sa201b_DeviceDataService._hDevice, _hDCOffset_MaxLimit, _TLDeviceChannel.NO_CHANNEL, ref boxedValue);
-                    uint16Value = Convert.ToUInt16(boxedValue);
-                    double scaledValue = (double)uint16Value * _dcOffsetScale;
-                    // This is an exact double comparison, so any rounding gap between the scaled
-                    // device count and the local value also triggers a resend.
-                    if (_dcOffset_MaxLimit != scaledValue)
+                    try
                     {
-                        // The field is zeroed first so that the property setter's equality guard
-                        // does not return early, and the held value is written to the device again
-                        // through the setter.
-                        var ohldValue = _dcOffset_MaxLimit;
-                        _dcOffset_MaxLimit = 0;
-                        DCOffset_MaxLimit = ohldValue;
+                        uint16Value = 0;
+                        object boxedValue = uint16Value;
+                        //Force the SDK to re-read the parameter rather than using the cached value.
+                        DeviceService.GetParameterValueFromDevice(_sa201b_DeviceDataService._hDevice, _hDCOffset_MaxLimit, _TLDeviceChannel.NO_CHANNEL, ref boxedValue);
+                        uint16Value = Convert.ToUInt16(boxedValue);
+                        double scaledValue = (double)uint16Value * _dcOffsetScale;
+                        // This is an exact double comparison, so any rounding gap between the scaled
+                        // device count and the local value also triggers a resend.
+                        if (_dcOffset_MaxLimit != scaledValue)
+                        {
+                            // The field is set to NaN first so that the property setter's equality
+                            // guard does not return early, even for 0, and the held value is written
+                            // to the device again through the setter.
+                            var ohldValue = _dcOffset_MaxLimit;
+                            _dcOffset_MaxLimit = double.NaN;
+                            DCOffset_MaxLimit = ohldValue;
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        ErrorHandle(ex);
                     }
                 }
             }
@@ -142,19 +149,25 @@ namespace Thorlabs.Device.Plugin.ViewModel
 
                 if (!_updateRiseTimeMinLimitFromSlider && !isInInit && IsDeviceOpen) 
                 {
-                    uint16Value = 0;
-                    object boxedValue = uint16Value;
-                    //Force the SDK to re-read the parameter rather than using the cached value.
-                    DeviceService.GetParameterValueFromDevice(_sa201b_DeviceDataService._hDevice, _hRiseTime_MinLimit, _TLDeviceChannel.NO_CHANNEL, ref boxedValue);
-                    if (_riseTime_MinLimit != Convert.ToUInt16(boxedValue))
+                    try
                     {
-                        // Zeroing the field lets the setter pass its equality guard and resend the
-                        // held value.
-                        var ohldValue = _riseTime_MinLimit;
-                        _riseTime_MinLimit = 0;
-                        RiseTime_MinLimit = ohldValue;
+                        uint16Value = 0;
+                        object boxedValue = uint16Value;
+                        //Force the SDK to re-read the parameter rather than using the cached value.
+                        DeviceService.GetParameterValueFromDevice(_sa201b_DeviceDataService._hDevice, _hRiseTime_MinLimit, _TLDeviceChannel.NO_CHANNEL, ref boxedValue);
+                        if (_riseTime_MinLimit != Convert.ToUInt16(boxedValue))
+                        {
+                            // Zeroing the field lets the setter pass its equality guard and resend the
+                            // held value.
+                            var ohldValue = _riseTime_MinLimit;
+                            _riseTime_MinLimit = 0;
+                            RiseTime_MinLimit = ohldValue;
+                        }
                     }
-
+                    catch (Exception ex)
+                    {
+                        ErrorHandle(ex);
+                    }
                 }
             }
         }
@@ -204,17 +217,23 @@ namespace Thorlabs.Device.Plugin.ViewModel
 
                 if (!_updateRiseTimeMaxLimitFromSlider && !isInInit && IsDeviceOpen) 
                 {
-                    uint16Value = 0;
-                    object boxedValue = uint16Value;
-                    //Force the SDK to re-read the parameter rather than using the cached value.
-                    DeviceService.GetParameterValueFromDevice(_sa201b_DeviceDataService._hDevice, _hRiseTime_MaxLimit, _TLDeviceChannel.NO_CHANNEL, ref boxedValue);
-                    if (_riseTime_MaxLimit != Convert.ToUInt16(boxedValue))
+                    try
                     {
-                        var ohldValue = _riseTime_MaxLimit;
-                        _riseTime_MaxLimit = 0;
-                        RiseTime_MaxLimit = ohldValue;
+                        uint16Value = 0;
+                        object boxedValue = uint16Value;
+                        //Force the SDK to re-read the parameter rather than using the cached value.
+                        DeviceService.GetParameterValueFromDevice(_sa201b_DeviceDataService._hDevice, _hRiseTime_MaxLimit, _TLDeviceChannel.NO_CHANNEL, ref boxedValue);
+                        if (_riseTime_MaxLimit != Convert.ToUInt16(boxedValue))
+                        {
+                            var ohldValue = _riseTime_MaxLimit;
+                            _riseTime_MaxLimit = 0;
+                            RiseTime_MaxLimit = ohldValue;
+                        }
                     }
-
+                    catch (Exception ex)
+                    {
+                        ErrorHandle(ex);
+                    }
                 }
             }
         }
@@ -295,21 +314,27 @@ namespace Thorlabs.Device.Plugin.ViewModel
 
                 if (!_updateAmplitudeMinLimitFromSlider && !isInInit && IsDeviceOpen) 
                 {
-                    uint16Value = 0;
-                    object boxedValue = uint16Value;
-                    //Force the SDK to re-read the parameter rather than using the cached value.
-                    DeviceService.GetParameterValueFromDevice(_sa201b_DeviceDataService._hDevice, _hAmplitude_MinLimit, _TLDeviceChannel.NO_CHANNEL, ref boxedValue);
-                    uint16Value = Convert.ToUInt16(boxedValue);
-                    double scaledValue = (double)uint16Value * _amplitudeScale;
-                    if (_amplitude_MinLimit != scaledValue)
+                    try
                     {
-                        // Zeroing the field lets the setter pass its equality guard and resend the
-                        // held value.
-                        var ohldValue = _amplitude_MinLimit;
-                        _amplitude_MinLimit = 0;
-                        Amplitude_MinLimit = ohldValue;
+                        uint16Value = 0;
+                        object boxedValue = uint16Value;
+                        //Force the SDK to re-read the parameter rather than using the cached value.
+                        DeviceService.GetParameterValueFromDevice(_sa201b_DeviceDataService._hDevice, _hAmplitude_MinLimit, _TLDeviceChannel.NO_CHANNEL, ref boxedValue);
+                        uint16Value = Convert.ToUInt16(boxedValue);
+                        double scaledValue = (double)uint16Value * _amplitudeScale;
+                        if (_amplitude_MinLimit != scaledValue)
+                        {
+                            // Setting the field to NaN lets the setter pass its equality guard, even
+                            // for 0, and resend the held value.
+                            var ohldValue = _amplitude_MinLimit;
+                            _amplitude_MinLimit = double.NaN;
+                            Amplitude_MinLimit = ohldValue;
+                        }
                     }
-
+                    catch (Exception ex)
+                    {
+                        ErrorHandle(ex);
+                    }
                 }
             }
         }
@@ -357,19 +382,25 @@ namespace Thorlabs.Device.Plugin.ViewModel
 
                 if (!_updateAmplitudeMaxLimitFromSlider && !isInInit && IsDeviceOpen) 
                 {
-                    uint16Value = 0;
-                    object boxedValue = uint16Value;
-                    //Force the SDK to re-read the parameter rather than using the cached value.
-                    DeviceService.GetParameterValueFromDevice(_sa201b_DeviceDataService._hDevice, _hAmplitude_MaxLimit, _TLDeviceChannel.NO_CHANNEL, ref boxedValue);
-                    uint16Value = Convert.ToUInt16(boxedValue);
-                    double scaledValue = (double)uint16Value * _amplitudeScale;
-                    if (_amplitude_MaxLimit != scaledValue)
+                    try
                     {
-                        var ohldValue = _amplitude_MaxLimit;
-                        _amplitude_MaxLimit = 0;
-                        Amplitude_MaxLimit = ohldValue;
+                        uint16Value = 0;
+                        object boxedValue = uint16Value;
+                        //Force the SDK to re-read the parameter rather than using the cached value.
+                        DeviceService.GetParameterValueFromDevice(_sa201b_DeviceDataService._hDevice, _hAmplitude_MaxLimit, _TLDeviceChannel.NO_CHANNEL, ref boxedValue);
+                        uint16Value = Convert.ToUInt16(boxedValue);
+                        double scaledValue = (double)uint16Value * _amplitudeScale;
+                        if (_amplitude_MaxLimit != scaledValue)
+                        {
+                            var ohldValue = _amplitude_MaxLimit;
+                            _amplitude_MaxLimit = double.NaN;
+                            Amplitude_MaxLimit = ohldValue;
+                        }
                     }
-
+                    catch (Exception ex)
+                    {
+                        ErrorHandle(ex);
+                    }
                 }
             }
         }
@@ -450,19 +481,25 @@ namespace Thorlabs.Device.Plugin.ViewModel
 
                 if (!_updateTriggerMinLimitFromSlider && !isInInit && IsDeviceOpen) 
                 {
-                    uint16Value = 0;
-                    object boxedValue = uint16Value;
-                    //Force the SDK to re-read the parameter rather than using the cached value.
-                    DeviceService.GetParameterValueFromDevice(_sa201b_DeviceDataService._hDevice, _hTrigger_MinLimit, _TLDeviceChannel.NO_CHANNEL, ref boxedValue);
-                    if (_trigger_MinLimit != Convert.ToUInt16(boxedValue))
+                    try
                     {
-                        // Zeroing the field lets the setter pass its equality guard and resend the
-                        // held value.
-                        var ohldValue = _trigger_MinLimit;
-                        _trigger_MinLimit = 0;
-                        Trigger_MinLimit = ohldValue;
+                        uint16Value = 0;
+                        object boxedValue = uint16Value;
+                        //Force the SDK to re-read the parameter rather than using the cached value.
+                        DeviceService.GetParameterValueFromDevice(_sa201b_DeviceDataService._hDevice, _hTrigger_MinLimit, _TLDeviceChannel.NO_CHANNEL, ref boxedValue);
+                        if (_trigger_MinLimit != Convert.ToUInt16(boxedValue))
+                        {
+                            // Zeroing the field lets the setter pass its equality guard and resend the
+                            // held value.
+                            var ohldValue = _trigger_MinLimit;
+                            _trigger_MinLimit = 0;
+                            Trigger_MinLimit = ohldValue;
+                        }
                     }
-
+                    catch (Exception ex)
+                    {
+                        ErrorHandle(ex);
+                    }
                 }
             }
         }
@@ -510,19 +547,25 @@ namespace Thorlabs.Device.Plugin.ViewModel
 
                 if (!_updateTriggerMaxLimitFromSlider && !isInInit && IsDeviceOpen) 
                 {
-                    uint16Value = 0;
-                    object boxedValue = uint16Value;
-                    //Force the SDK to re-read the parameter rather than using the cached value.
-                    DeviceService.GetParameterValueFromDevice(_sa201b_DeviceDataService._hDevice, _hTrigger_MaxLimit, _TLDeviceChannel.NO_CHANNEL, ref boxedValue);
-                    if (_trigger_MaxLimit != Convert.ToUInt16(boxedValue))
+                    try
                     {
-                        // Zeroing the field lets the setter pass its equality guard and resend the
-                        // held value.
-                        var ohldValue = _trigger_MaxLimit;
-                        _trigger_MaxLimit = 0;
-                        Trigger_MaxLimit = ohldValue;
+                        uint16Value = 0;
+                        object boxedValue = uint16Value;
+                        //Force the SDK to re-read the parameter rather than using the cached value.
+                        DeviceService.GetParameterValueFromDevice(_sa201b_DeviceDataService._hDevice, _hTrigger_MaxLimit, _TLDeviceChannel.NO_CHANNEL, ref boxedValue);
+                        if (_trigger_MaxLimit != Convert.ToUInt16(boxedValue))
+                        {
+                            // Zeroing the field lets the setter pass its equality guard and resend the
+                            // held value.
+                            var ohldValue = _trigger_MaxLimit;
+                            _trigger_MaxLimit = 0;
+                            Trigger_MaxLimit = ohldValue;
+                        }
                     }
-
+                    catch (Exception ex)
+                    {
+                        ErrorHandle(ex);
+                    }
                 }
             }
         }
@@ -614,8 +657,17 @@ namespace Thorlabs.Device.Plugin.ViewModel
                                     // the native block has the same size.
                                     byte[] buffer = new byte[_hProfileData.Size1];
                                     IntPtr nativeArray = System.Runtime.InteropServices.Marshal.AllocHGlobal(buffer.Length);
-                                    DeviceService.GetArrayDataFromDevice(_sa201b_DeviceDataService._hDevice, _hProfileData, _TLDeviceChannel.NO_CHANNEL, nativeArray);
-                                    System.Runtime.InteropServices.Marshal.Copy(nativeArray, buffer, 0, buffer.Length);
+                                    try
+                                    {
+                                        DeviceService.GetArrayDataFromDevice(_sa201b_DeviceDataService._hDevice, _hProfileData, _TLDeviceChannel.NO_CHANNEL, nativeArray);
+                                        System.Runtime.InteropServices.Marshal.Copy(nativeArray, buffer, 0, buffer.Length);
+                                    }
+                                    finally
+                                    {
+                                        // The native block is freed after its contents have been copied
+                                        // into the managed buffer, or when the read fails.
+                                        System.Runtime.InteropServices.Marshal.FreeHGlobal(nativeArray);
+                                    }
                                     profileName = System.Text.Encoding.UTF8.GetString(buffer, 0, buffer.Length);
                                     // Only the text before the first NUL is kept, and the padding
                                     // after it is dropped.
@@ -624,9 +676,6 @@ namespace Thorlabs.Device.Plugin.ViewModel
                                     // as "(Empty)". When _hProfileData is null, the name stays an
                                     // empty string.
                                     profileName = profileName.Equals("-----") ? "(Empty)" : profileName;
-                                    // The native block is freed only after its contents have been
-                                    // copied into the managed buffer.
-                                    System.Runtime.InteropServices.Marshal.FreeHGlobal(nativeArray);
                                 }
 
                                 if (command == (byte)commandCode.GET_NAME)

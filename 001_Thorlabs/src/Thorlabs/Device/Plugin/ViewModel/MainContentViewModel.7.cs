@@ -137,19 +137,26 @@ namespace Thorlabs.Device.Plugin.ViewModel
                 // if value updated from device, sync DCOffset in plugin
                 if (!_updateDCOffsetFromSlider && !isInInit && IsDeviceOpen)
                 {
-                    uint16Value = 0;
-                    object obj = this.uint16Value;
-                    DeviceService.GetParameterValueFromDevice(_sa201b_DeviceDataService._hDevice, _hDCOffset, _TLDeviceChannel.NO_CHANNEL, ref obj);
-                    uint16Value = Convert.ToUInt16(obj);
-                    var dcOffset_actual = (double)uint16Value * _dcOffsetScale;
-                    if (_dcOffset != dcOffset_actual)
+                    try
                     {
-                        // The setter skips equal values, so the backing field is cleared first.
-                        // Reassigning the held value then passes the guard and writes it to the
-                        // device again. This relies on the held value being nonzero.
-                        var dis = _dcOffset;
-                        _dcOffset = 0;
-                        DCOffset = dis;
+                        uint16Value = 0;
+                        object obj = this.uint16Value;
+                        DeviceService.GetParameterValueFromDevice(_sa201b_DeviceDataService._hDevice, _hDCOffset, _TLDeviceChannel.NO_CHANNEL, ref obj);
+                        uint16Value = Convert.ToUInt16(obj);
+                        var dcOffset_actual = (double)uint16Value * _dcOffsetScale;
+                        if (_dcOffset != dcOffset_actual)
+                        {
+                            // The setter skips equal values, so the backing field is set to NaN
+                            // first. Reassigning the held value, 0 included, then passes the guard
+                            // and writes it to the device again.
+                            var dis = _dcOffset;
+                            _dcOffset = double.NaN;
+                            DCOffset = dis;
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        ErrorHandle(ex);
                     }
                 }
             }
@@ -268,16 +275,23 @@ namespace Thorlabs.Device.Plugin.ViewModel
                 // if value updated from device, sync RiseTime in plugin
                 if (!_updateRiseTimeFromSlider && !isInInit && IsDeviceOpen)
                 {
-                    uint16Value = 0;
-                    object obj = this.uint16Value;
-                    DeviceService.GetParameterValueFromDevice(_sa201b_DeviceDataService._hDevice, _hRiseTime, _TLDeviceChannel.NO_CHANNEL, ref obj);
-                    if (_riseTime != Convert.ToUInt16(obj))
+                    try
                     {
-                        // The field is zeroed so that the RiseTime setter does not return early on
-                        // an equal value and the write to the device happens.
-                        var dis = _riseTime;
-                        _riseTime = 0;
-                        RiseTime = (ushort)dis;
+                        uint16Value = 0;
+                        object obj = this.uint16Value;
+                        DeviceService.GetParameterValueFromDevice(_sa201b_DeviceDataService._hDevice, _hRiseTime, _TLDeviceChannel.NO_CHANNEL, ref obj);
+                        if (_riseTime != Convert.ToUInt16(obj))
+                        {
+                            // The field is zeroed so that the RiseTime setter does not return early on
+                            // an equal value and the write to the device happens.
+                            var dis = _riseTime;
+                            _riseTime = 0;
+                            RiseTime = (ushort)dis;
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        ErrorHandle(ex);
                     }
                 }
             }
@@ -376,18 +390,25 @@ namespace Thorlabs.Device.Plugin.ViewModel
                 // if value updated from device, sync Amplitude in plugin
                 if (!_updateAmplitudeFromSlider && !isInInit && IsDeviceOpen)
                 {
-                    uint16Value = 0;
-                    object obj = this.uint16Value;
-                    DeviceService.GetParameterValueFromDevice(_sa201b_DeviceDataService._hDevice, _hAmplitude, _TLDeviceChannel.NO_CHANNEL, ref obj);
-                    uint16Value = Convert.ToUInt16(obj);
-                    var amplitude_actual = (double)uint16Value * _amplitudeScale;
-                    if (_amplitude != amplitude_actual)
+                    try
                     {
-                        // The field is cleared so that the Amplitude setter does not skip the
-                        // reassignment and does re-send the value.
-                        var dis = _amplitude;
-                        _amplitude = 0;
-                        Amplitude = dis;
+                        uint16Value = 0;
+                        object obj = this.uint16Value;
+                        DeviceService.GetParameterValueFromDevice(_sa201b_DeviceDataService._hDevice, _hAmplitude, _TLDeviceChannel.NO_CHANNEL, ref obj);
+                        uint16Value = Convert.ToUInt16(obj);
+                        var amplitude_actual = (double)uint16Value * _amplitudeScale;
+                        if (_amplitude != amplitude_actual)
+                        {
+                            // The field is set to NaN so that the Amplitude setter does not skip
+                            // the reassignment, even of 0, and does re-send the value.
+                            var dis = _amplitude;
+                            _amplitude = double.NaN;
+                            Amplitude = dis;
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        ErrorHandle(ex);
                     }
                 }
             }
@@ -515,18 +536,25 @@ namespace Thorlabs.Device.Plugin.ViewModel
                 // if value updated from device, sync Trigger in plugin
                 if (!_updateTriggerFromSlider && !isInInit && IsDeviceOpen)
                 {
-                    uint16Value = 0;
-                    object obj = this.uint16Value;
-                    DeviceService.GetParameterValueFromDevice(_sa201b_DeviceDataService._hDevice, _hTrigger, _TLDeviceChannel.NO_CHANNEL, ref obj);
-                    // This is an unboxing cast. It succeeds only if the device call leaves a boxed
-                    // ushort in obj; any other boxed type throws here.
-                    if (_trigger != (ushort)obj)
+                    try
                     {
-                        // The field is zeroed so that reassigning the held value passes the
-                        // setter's equality guard and reaches the device.
-                        var dis = _trigger;
-                        _trigger = 0;
-                        Trigger = dis;
+                        uint16Value = 0;
+                        object obj = this.uint16Value;
+                        DeviceService.GetParameterValueFromDevice(_sa201b_DeviceDataService._hDevice, _hTrigger, _TLDeviceChannel.NO_CHANNEL, ref obj);
+                        // This is an unboxing cast. It succeeds only if the device call leaves a boxed
+                        // ushort in obj; any other boxed type throws here.
+                        if (_trigger != (ushort)obj)
+                        {
+                            // The field is zeroed so that reassigning the held value passes the
+                            // setter's equality guard and reaches the device.
+                            var dis = _trigger;
+                            _trigger = 0;
+                            Trigger = dis;
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        ErrorHandle(ex);
                     }
                 }
             }

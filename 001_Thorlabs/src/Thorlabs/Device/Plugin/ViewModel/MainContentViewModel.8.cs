@@ -686,12 +686,18 @@ namespace Thorlabs.Device.Plugin.ViewModel
                         }
 
                         // The array is copied to unmanaged memory because SetArrayDataToDevice
-                        // takes a pointer, and the block is freed right after that call returns.
+                        // takes a pointer, and the block is freed right after that call returns or throws.
                         ptrProfileData = Marshal.AllocHGlobal(profileDataBytes.Length);
-                        Marshal.Copy(profileDataBytes, 0, ptrProfileData, profileDataBytes.Length);
+                        try
+                        {
+                            Marshal.Copy(profileDataBytes, 0, ptrProfileData, profileDataBytes.Length);
 
-                        DeviceService.SetArrayDataToDevice(_sa201b_DeviceDataService._hDevice, _hProfileData, _TLDeviceChannel.NO_CHANNEL, ptrProfileData);
-                        Marshal.FreeHGlobal(ptrProfileData);
+                            DeviceService.SetArrayDataToDevice(_sa201b_DeviceDataService._hDevice, _hProfileData, _TLDeviceChannel.NO_CHANNEL, ptrProfileData);
+                        }
+                        finally
+                        {
+                            Marshal.FreeHGlobal(ptrProfileData);
+                        }
                     }
 
                     // saveProfile runs only after the index and the name have been set, so the

@@ -406,9 +406,10 @@ namespace Thorlabs.Device.Plugin.ViewModel
                               // Strips one trailing backslash, e.g. "C:\\A\\B\\" becomes
                               // "C:\\A\\B", so the walk below starts at the last real folder.
                               existPath = (existPath.Length == existPath.LastIndexOf("\\") + 1) ? existPath.Substring(0, existPath.LastIndexOf("\\")) : existPath;
-                              // Walks up one level at a time until an existing folder is found,
-                              // listing the missing ones from deepest to shallowest.
-                              while (!Directory.Exists(existPath))
+                              // Walks up one level at a time until an existing folder is found or
+                              // no backslash is left, listing the missing ones from deepest to
+                              // shallowest.
+                              while (!Directory.Exists(existPath) && existPath.Contains("\\"))
                               {
                                   path2CreateList.Add(existPath);
                                   int lastIndexPath = existPath.LastIndexOf("\\");
@@ -416,7 +417,11 @@ namespace Thorlabs.Device.Plugin.ViewModel
                                   createFlag = true;
                               }
 
-                              if (createFlag)
+                              // A path with no existing folder on it, e.g. on a drive that is gone,
+                              // is neither created nor removed; the browser opens without it.
+                              if (!Directory.Exists(existPath))
+                                  path2CreateList.Clear();
+                              else if (createFlag)
                                   System.IO.Directory.CreateDirectory(this.ExportConfigPath);
                           }
 
@@ -535,7 +540,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                               XmlSerializer serializer = new XmlSerializer(typeof(SA201B_Configuration));
 
                               //Open file stream for desirializing:
-                              fileStream = new FileStream(ofd.FileName, FileMode.Open);
+                              fileStream = new FileStream(ofd.FileName, FileMode.Open, FileAccess.Read);
 
                               // Call Deserialize method to load the user settings configuration.
                               try
@@ -655,9 +660,16 @@ namespace Thorlabs.Device.Plugin.ViewModel
                 return _viewAppManualCommand ?? (_viewAppManualCommand =
                   new DelegateCommand(() =>
                   {
-                      // Opens the PDF with the shell's default viewer; Path.Combine receives one
-                      // already joined string.
-                      Process.Start(Path.Combine(this._documentationDirBase + "\\SA201B Software Operation Manual.pdf"));
+                      try
+                      {
+                          // Opens the PDF with the shell's default viewer; Path.Combine receives one
+                          // already joined string.
+                          Process.Start(Path.Combine(this._documentationDirBase + "\\SA201B Software Operation Manual.pdf"));
+                      }
+                      catch (Exception ex)
+                      {
+                          ErrorHandle(ex);
+                      }
                   }
                     )
                     );
@@ -671,7 +683,14 @@ namespace Thorlabs.Device.Plugin.ViewModel
                 return _viewHardwareManualCommand ?? (_viewHardwareManualCommand =
                   new DelegateCommand(() =>
                   {
-                      Process.Start(Path.Combine(this._documentationDirBase + "\\Pockels Cell Driver User Guide.pdf"));
+                      try
+                      {
+                          Process.Start(Path.Combine(this._documentationDirBase + "\\Pockels Cell Driver User Guide.pdf"));
+                      }
+                      catch (Exception ex)
+                      {
+                          ErrorHandle(ex);
+                      }
                   }
                     )
                     );
