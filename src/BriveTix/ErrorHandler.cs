@@ -1,4 +1,4 @@
-// Handlers exceptions from the SDK 
+// Handles exceptions from the SDK 
 using System.Runtime.InteropServices;
 using System.Text;
 
@@ -16,7 +16,7 @@ namespace BriveTix
             //Get the last error
             public static extern _ErrorStatus GetError(HandleRef obj_handle, StringBuilder info_buffer, int info_buffer_size);
         }
-        #endregion WRapper
+        #endregion Wrapper
 
         private static _ErrorStatus GetError(HandleRef hObj, out string strBuffer)
         {

@@ -140,18 +140,18 @@ namespace BriveTix {
 				IntPtr min_ptr = IntPtr.Zero;
 				IntPtr max_ptr = IntPtr.Zero;
 
-				byte[] _m = null;
-				byte[] _M = null;
+				byte[] minBytes = null;
+				byte[] maxBytes = null;
 
 				try {
 					switch ( typeCode ) {
 						case TypeCode.Byte:
 
 							min_ptr = Marshal.AllocHGlobal( 1 );
-							_m = new byte[1];
+							minBytes = new byte[1];
 
 							max_ptr = Marshal.AllocHGlobal( 1 );
-							_M = new byte[1];
+							maxBytes = new byte[1];
 
 
 							// The native side writes the minimum and maximum into the two
@@ -159,11 +159,11 @@ namespace BriveTix {
 							// freed.
 							Wrapper.GetParameterRange( ParamRef, channel_id, min_ptr, max_ptr, 1 );
 
-							Marshal.Copy( min_ptr, _m, 0, _m.Length );
-							Marshal.Copy( max_ptr, _M, 0, _M.Length );
+							Marshal.Copy( min_ptr, minBytes, 0, minBytes.Length );
+							Marshal.Copy( max_ptr, maxBytes, 0, maxBytes.Length );
 
-							min = _m[0];
-							max = _M[0];
+							min = minBytes[0];
+							max = maxBytes[0];
 
 							Marshal.FreeHGlobal( min_ptr );
 							Marshal.FreeHGlobal( max_ptr );
@@ -172,18 +172,18 @@ namespace BriveTix {
 						case TypeCode.SByte:
 
 							min_ptr = Marshal.AllocHGlobal( 1 );
-							_m = new byte[1];
+							minBytes = new byte[1];
 
 							max_ptr = Marshal.AllocHGlobal( 1 );
-							_M = new byte[1];
+							maxBytes = new byte[1];
 
 							Wrapper.GetParameterRange( ParamRef, channel_id, min_ptr, max_ptr, 1 );
 
-							Marshal.Copy( min_ptr, _m, 0, _m.Length );
-							Marshal.Copy( max_ptr, _M, 0, _M.Length );
+							Marshal.Copy( min_ptr, minBytes, 0, minBytes.Length );
+							Marshal.Copy( max_ptr, maxBytes, 0, maxBytes.Length );
 
-							min = (sbyte)_m[0];
-							max = (sbyte)_M[0];
+							min = (sbyte)minBytes[0];
+							max = (sbyte)maxBytes[0];
 
 							Marshal.FreeHGlobal( min_ptr );
 							Marshal.FreeHGlobal( max_ptr );
@@ -192,20 +192,20 @@ namespace BriveTix {
 						case TypeCode.UInt16:
 
 							min_ptr = Marshal.AllocHGlobal( 2 );
-							_m = new byte[2];
+							minBytes = new byte[2];
 
 							max_ptr = Marshal.AllocHGlobal( 2 );
-							_M = new byte[2];
+							maxBytes = new byte[2];
 
 							Wrapper.GetParameterRange( ParamRef, channel_id, min_ptr, max_ptr, 2 );
 
-							Marshal.Copy( min_ptr, _m, 0, _m.Length );
-							Marshal.Copy( max_ptr, _M, 0, _M.Length );
+							Marshal.Copy( min_ptr, minBytes, 0, minBytes.Length );
+							Marshal.Copy( max_ptr, maxBytes, 0, maxBytes.Length );
 
 							// BitConverter reads in machine byte order. On little-endian x86 the
 							// bytes 0x10 0x00 read as 16.
-							min = BitConverter.ToUInt16( _m, 0 );
-							max = BitConverter.ToUInt16( _M, 0 );
+							min = BitConverter.ToUInt16( minBytes, 0 );
+							max = BitConverter.ToUInt16( maxBytes, 0 );
 
 							Marshal.FreeHGlobal( min_ptr );
 							Marshal.FreeHGlobal( max_ptr );
@@ -214,18 +214,18 @@ namespace BriveTix {
 						case TypeCode.Int16:
 
 							min_ptr = Marshal.AllocHGlobal( 2 );
-							_m = new byte[2];
+							minBytes = new byte[2];
 
 							max_ptr = Marshal.AllocHGlobal( 2 );
-							_M = new byte[2];
+							maxBytes = new byte[2];
 
 							Wrapper.GetParameterRange( ParamRef, channel_id, min_ptr, max_ptr, 2 );
 
-							Marshal.Copy( min_ptr, _m, 0, _m.Length );
-							Marshal.Copy( max_ptr, _M, 0, _M.Length );
+							Marshal.Copy( min_ptr, minBytes, 0, minBytes.Length );
+							Marshal.Copy( max_ptr, maxBytes, 0, maxBytes.Length );
 
-							min = BitConverter.ToInt16( _m, 0 );
-							max = BitConverter.ToInt16( _M, 0 );
+							min = BitConverter.ToInt16( minBytes, 0 );
+							max = BitConverter.ToInt16( maxBytes, 0 );
 
 							Marshal.FreeHGlobal( min_ptr );
 							Marshal.FreeHGlobal( max_ptr );
@@ -234,18 +234,18 @@ namespace BriveTix {
 						case TypeCode.UInt32:
 
 							min_ptr = Marshal.AllocHGlobal( Marshal.SizeOf( typeof( uint ) ) );
-							_m = new byte[4];
+							minBytes = new byte[4];
 
 							max_ptr = Marshal.AllocHGlobal( Marshal.SizeOf( typeof( uint ) ) );
-							_M = new byte[4];
+							maxBytes = new byte[4];
 
 							Wrapper.GetParameterRange( ParamRef, channel_id, min_ptr, max_ptr, 4 );
 
-							Marshal.Copy( min_ptr, _m, 0, _m.Length );
-							Marshal.Copy( max_ptr, _M, 0, _M.Length );
+							Marshal.Copy( min_ptr, minBytes, 0, minBytes.Length );
+							Marshal.Copy( max_ptr, maxBytes, 0, maxBytes.Length );
 
-							min = BitConverter.ToUInt32( _m, 0 );
-							max = BitConverter.ToUInt32( _M, 0 );
+							min = BitConverter.ToUInt32( minBytes, 0 );
+							max = BitConverter.ToUInt32( maxBytes, 0 );
 
 							Marshal.FreeHGlobal( min_ptr );
 							Marshal.FreeHGlobal( max_ptr );
@@ -254,18 +254,18 @@ namespace BriveTix {
 						case TypeCode.Int32:
 
 							min_ptr = Marshal.AllocHGlobal( 4 );
-							_m = new byte[4];
+							minBytes = new byte[4];
 
 							max_ptr = Marshal.AllocHGlobal( 4 );
-							_M = new byte[4];
+							maxBytes = new byte[4];
 
 							Wrapper.GetParameterRange( ParamRef, channel_id, min_ptr, max_ptr, 4 );
 
-							Marshal.Copy( min_ptr, _m, 0, _m.Length );
-							Marshal.Copy( max_ptr, _M, 0, _M.Length );
+							Marshal.Copy( min_ptr, minBytes, 0, minBytes.Length );
+							Marshal.Copy( max_ptr, maxBytes, 0, maxBytes.Length );
 
-							min = BitConverter.ToInt32( _m, 0 );
-							max = BitConverter.ToInt32( _M, 0 );
+							min = BitConverter.ToInt32( minBytes, 0 );
+							max = BitConverter.ToInt32( maxBytes, 0 );
 
 							Marshal.FreeHGlobal( min_ptr );
 							Marshal.FreeHGlobal( max_ptr );
@@ -274,18 +274,18 @@ namespace BriveTix {
 						case TypeCode.Single:
 
 							min_ptr = Marshal.AllocHGlobal( 4 );
-							_m = new byte[4];
+							minBytes = new byte[4];
 
 							max_ptr = Marshal.AllocHGlobal( 4 );
-							_M = new byte[4];
+							maxBytes = new byte[4];
 
 							Wrapper.GetParameterRange( ParamRef, channel_id, min_ptr, max_ptr, 4 );
 
-							Marshal.Copy( min_ptr, _m, 0, _m.Length );
-							Marshal.Copy( max_ptr, _M, 0, _M.Length );
+							Marshal.Copy( min_ptr, minBytes, 0, minBytes.Length );
+							Marshal.Copy( max_ptr, maxBytes, 0, maxBytes.Length );
 
-							min = BitConverter.ToSingle( _m, 0 );
-							max = BitConverter.ToSingle( _M, 0 );
+							min = BitConverter.ToSingle( minBytes, 0 );
+							max = BitConverter.ToSingle( maxBytes, 0 );
 
 							Marshal.FreeHGlobal( min_ptr );
 							Marshal.FreeHGlobal( max_ptr );
@@ -294,18 +294,18 @@ namespace BriveTix {
 						case TypeCode.Double:
 
 							min_ptr = Marshal.AllocHGlobal( 8 );
-							_m = new byte[8];
+							minBytes = new byte[8];
 
 							max_ptr = Marshal.AllocHGlobal( 8 );
-							_M = new byte[8];
+							maxBytes = new byte[8];
 
 							Wrapper.GetParameterRange( ParamRef, channel_id, min_ptr, max_ptr, 8 );
 
-							Marshal.Copy( min_ptr, _m, 0, _m.Length );
-							Marshal.Copy( max_ptr, _M, 0, _M.Length );
+							Marshal.Copy( min_ptr, minBytes, 0, minBytes.Length );
+							Marshal.Copy( max_ptr, maxBytes, 0, maxBytes.Length );
 
-							min = BitConverter.ToDouble( _m, 0 );
-							max = BitConverter.ToDouble( _M, 0 );
+							min = BitConverter.ToDouble( minBytes, 0 );
+							max = BitConverter.ToDouble( maxBytes, 0 );
 
 							Marshal.FreeHGlobal( min_ptr );
 							Marshal.FreeHGlobal( max_ptr );
@@ -313,8 +313,7 @@ namespace BriveTix {
 							break;
 					}
 
-				} catch ( Exception fault ) {
-					string exceptionMsg = fault.Message;
+				} catch ( Exception ) {
 					throw;
 				}
 			}

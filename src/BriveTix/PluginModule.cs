@@ -49,21 +49,21 @@ namespace BriveTix {
 
 			//get module's name
 			len = DotNetWrapper.StringLength;
-			StringBuilder param_name = new StringBuilder( DotNetWrapper.StringLength );
-			Wrapper.GetModuleProperty( ModuleHandleRef, _ModuleProperty.Module_Name, param_name, ref len );
-			_name = param_name.ToString();
+			StringBuilder module_name = new StringBuilder( DotNetWrapper.StringLength );
+			Wrapper.GetModuleProperty( ModuleHandleRef, _ModuleProperty.Module_Name, module_name, ref len );
+			_name = module_name.ToString();
 
 			//get module's path
 			len = DotNetWrapper.StringLength;
-			StringBuilder param_path = new StringBuilder( DotNetWrapper.StringLength );
-			Wrapper.GetModuleProperty( ModuleHandleRef, _ModuleProperty.Module_Path, param_path, ref len );
-			_path = param_path.ToString();
+			StringBuilder module_path = new StringBuilder( DotNetWrapper.StringLength );
+			Wrapper.GetModuleProperty( ModuleHandleRef, _ModuleProperty.Module_Path, module_path, ref len );
+			_path = module_path.ToString();
 
 			//get module's vendorID
 			len = DotNetWrapper.StringLength;
-			StringBuilder vendor_id_path = new StringBuilder( DotNetWrapper.StringLength );
-			Wrapper.GetModuleProperty( ModuleHandleRef, _ModuleProperty.Module_VendorID, vendor_id_path, ref len );
-			_vendorID = vendor_id_path.ToString();
+			StringBuilder vendor_id = new StringBuilder( DotNetWrapper.StringLength );
+			Wrapper.GetModuleProperty( ModuleHandleRef, _ModuleProperty.Module_VendorID, vendor_id, ref len );
+			_vendorID = vendor_id.ToString();
 
 			//get module's product ID
 			len = DotNetWrapper.StringLength;
