@@ -74,7 +74,7 @@ namespace TL_WPF_UserControls.UserControlClasses
                 case _TrackBackgroundStyle.SolidBrush:
                     break;
                 case _TrackBackgroundStyle.LinearGradientFill:
-                    (d as TL_TickLabeledSlider).CalculateLinearGradient(d);
+                    (d as TL_TickLabeledSlider).CalculateLinearGradient();
                     break;
             }
         }
@@ -104,7 +104,7 @@ namespace TL_WPF_UserControls.UserControlClasses
         private static void OnLinearGradientChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             if ((d as TL_TickLabeledSlider).TrackBackgroundStyle == _TrackBackgroundStyle.LinearGradientFill)
-                (d as TL_TickLabeledSlider).CalculateLinearGradient(d);
+                (d as TL_TickLabeledSlider).CalculateLinearGradient();
         }
 
         // IsDragging
@@ -199,9 +199,9 @@ namespace TL_WPF_UserControls.UserControlClasses
         }
         private static void OnUserTickLabelsChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            TL_TickLabeledSlider s = d as TL_TickLabeledSlider;
+            TL_TickLabeledSlider slider = d as TL_TickLabeledSlider;
             // The handler added to the old collection, kept so that it can be removed below.
-            NotifyCollectionChangedEventHandler oldHandler = s._userTickLabelsChangedHandler;
+            NotifyCollectionChangedEventHandler oldHandler = slider._userTickLabelsChangedHandler;
 
             // Add CollectionChanged handler
             if (e.NewValue != null)
@@ -210,7 +210,7 @@ namespace TL_WPF_UserControls.UserControlClasses
                 // sender, not the collection. Adding, removing or replacing labels then refreshes
                 // the tick bar.
                 if (e.NewValue is INotifyCollectionChanged)
-                    (e.NewValue as INotifyCollectionChanged).CollectionChanged += s._userTickLabelsChangedHandler = (ss, ee) => UserTickLabels_CollectionChanged(s, ee, (IEnumerable<string>)e.NewValue);
+                    (e.NewValue as INotifyCollectionChanged).CollectionChanged += slider._userTickLabelsChangedHandler = (collection, args) => UserTickLabels_CollectionChanged(slider, args, (IEnumerable<string>)e.NewValue);
             }
 
             // Remove CollectionChanged handler
@@ -220,7 +220,7 @@ namespace TL_WPF_UserControls.UserControlClasses
                     (e.OldValue as INotifyCollectionChanged).CollectionChanged -= oldHandler;
             }
         }
-        private static void UserTickLabels_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e, IEnumerable<string> eNewValue)
+        private static void UserTickLabels_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e, IEnumerable<string> labels)
         {
             // The sender is the slider captured in OnUserTickLabelsChanged, not the collection
             // that raised the event.
@@ -268,17 +268,17 @@ namespace TL_WPF_UserControls.UserControlClasses
             _tickBar = this.GetTemplateChild("TopTick") as TickBar;
 
             // Set the ThumbToolTip
-            int flag = (int)((Value - Minimum) / TickFrequency) + 1;
+            int labelIndex = (int)((Value - Minimum) / TickFrequency) + 1;
             // Maps the value to a label index, with the tick at Minimum as index 0. With Minimum 0
             // and TickFrequency 10, a value of 0 gives 0, 25 gives 2 + 1 = 3, and 30 gives 4 - 1 =
             // 3. An exact tick takes its own label, and a value between ticks takes the label of
             // the next tick up. The label list needs one entry per tick, or the indexer throws.
             if ((Value - Minimum) % TickFrequency == 0)
-                flag -= 1;
+                labelIndex -= 1;
             // This runs here as well as in OnValueChanged because the initial Value raises no
             // change, and the tooltip would otherwise stay empty until the first move.
             if (ApplyUserTickLabels && UserTickLabels != null)
-                ThumbToolTip = UserTickLabels[flag];
+                ThumbToolTip = UserTickLabels[labelIndex];
             else
                 ThumbToolTip = Value.ToString(_formatString);
 
@@ -290,11 +290,11 @@ namespace TL_WPF_UserControls.UserControlClasses
         {
             base.OnValueChanged(oldValue, newValue);
             // Same index rule as in OnApplyTemplate, applied to the new value.
-            int flag = (int)((newValue - Minimum) / TickFrequency) + 1;
+            int labelIndex = (int)((newValue - Minimum) / TickFrequency) + 1;
             if ((newValue - Minimum) % TickFrequency == 0)
-                flag -= 1;
+                labelIndex -= 1;
             if (ApplyUserTickLabels && UserTickLabels != null)
-                ThumbToolTip = UserTickLabels[flag];
+                ThumbToolTip = UserTickLabels[labelIndex];
             else
                 ThumbToolTip = newValue.ToString(_formatString);
         }
@@ -328,20 +328,20 @@ namespace TL_WPF_UserControls.UserControlClasses
         /// style is active. The orientation is read only when a colour or the style changes, so switching
         /// orientation later keeps the old direction.
         /// </summary>
-        private void CalculateLinearGradient(DependencyObject d)
+        private void CalculateLinearGradient()
         {                
 
             LinearGradientBrush lbr = new LinearGradientBrush();
 
-            if ((d as TL_TickLabeledSlider).Orientation == System.Windows.Controls.Orientation.Horizontal)
+            if (Orientation == System.Windows.Controls.Orientation.Horizontal)
             {
                 // In horizontal mode the start colour sits at the left edge and the stop colour at
                 // the right.
                 lbr.StartPoint = new Point(0, 0.5);
                 lbr.EndPoint = new Point(1, 0.5);
 
-                lbr.GradientStops.Add(new GradientStop((d as TL_TickLabeledSlider).LinearGradientStartColor, 0));
-                lbr.GradientStops.Add(new GradientStop((d as TL_TickLabeledSlider).LinearGradientStopColor, 1));
+                lbr.GradientStops.Add(new GradientStop(LinearGradientStartColor, 0));
+                lbr.GradientStops.Add(new GradientStop(LinearGradientStopColor, 1));
             }
             else
             {
@@ -350,11 +350,11 @@ namespace TL_WPF_UserControls.UserControlClasses
                 lbr.StartPoint = new Point(0.5, 1);
                 lbr.EndPoint = new Point(0.5, 0);
 
-                lbr.GradientStops.Add(new GradientStop((d as TL_TickLabeledSlider).LinearGradientStartColor, 0));
-                lbr.GradientStops.Add(new GradientStop((d as TL_TickLabeledSlider).LinearGradientStopColor, 1));
+                lbr.GradientStops.Add(new GradientStop(LinearGradientStartColor, 0));
+                lbr.GradientStops.Add(new GradientStop(LinearGradientStopColor, 1));
             }
 
-            (d as TL_TickLabeledSlider).TrackBackground = lbr;
+            TrackBackground = lbr;
         }
 
         /// <summary>
@@ -369,12 +369,12 @@ namespace TL_WPF_UserControls.UserControlClasses
             {
                 (_tickBar as Classes.TL_TickBar).ApplyUserTickLabels = ApplyUserTickLabels;
 
-                List<string> l = new List<string>();
+                List<string> labels = new List<string>();
                 if (UserTickLabels != null)
                     foreach (string ticklabel in UserTickLabels)
-                        l.Add(ticklabel);
+                        labels.Add(ticklabel);
 
-                (_tickBar as Classes.TL_TickBar).UserTickLabels = l;
+                (_tickBar as Classes.TL_TickBar).UserTickLabels = labels;
             }
         }
     }

@@ -87,7 +87,7 @@ namespace TL_WPF_UserControls.Classes.TL_SignalPlot
     {
         public PlotYAxisLabel() { }
 
-        //Poperties
+        //Properties
         public System.Windows.Media.SolidColorBrush LabelColor { get; set; }
         public double LabelLocation { get; set; }
         public string YAxisLabel { get; set; }
