@@ -14,7 +14,7 @@ namespace Thorlabs.Device.Plugin.ChildWindows
         private ObservableCollection<Option_Model> _options = new ObservableCollection<Option_Model>();
 
 
-        // propery changed
+        // property changed
         public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
         protected virtual void OnPropertyChanged(string propName)
         {

@@ -53,10 +53,8 @@ namespace Thorlabs.Device.Plugin.ChildWindows
         {
             if (e.Key == Key.Return)
             {
-                var ne = (System.Windows.Controls.TextBox)sender;
-                var 
-                BindProperty = System.Windows.Controls.TextBox.TextProperty;
-                var exp = System.Windows.Data.BindingOperations.GetBindingExpression(ne, BindProperty);
+                var textBox = (System.Windows.Controls.TextBox)sender;
+                var exp = System.Windows.Data.BindingOperations.GetBindingExpression(textBox, System.Windows.Controls.TextBox.TextProperty);
                 if (exp != null)
                     exp.UpdateSource();
                 e.Handled = true;

@@ -14,7 +14,7 @@ namespace Thorlabs.Device.Plugin.ChildWindows
     {
         // In release version the installer will install the plug-in inside a Plugins sub folder.
         // To open documentation files and folders this path need to be accounted.
-        // Files and folder from the SA200 instide the Program Files folder need to be references with a '..' in front e.g. '..\SA200\Documentation'
+        // Files and folder from the SA200 inside the Program Files folder need to be references with a '..' in front e.g. '..\SA200\Documentation'
         private const string softwareManualFile = "..\\SA201B\\Documentation\\SA201B Software Operation Manual.pdf";
         /// <summary>
         /// Like the manual path above, this is relative to the application base directory, and the
@@ -51,7 +51,6 @@ namespace Thorlabs.Device.Plugin.ChildWindows
             }
             catch (Exception ex)
             {
-                String _message = ex.Message;
                 (DataContext as MainContentViewModel)?.ErrorHandle(ex);
             }
         }

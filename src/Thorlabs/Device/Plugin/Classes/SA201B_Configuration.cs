@@ -35,7 +35,7 @@ namespace Thorlabs.Device.Plugin.Classes
                         _userSettings.Clear();
                         foreach (var setting in value)
                         {
-                            _userSettings.Add(setting); ;
+                            _userSettings.Add(setting);
                         }
                     }
                 }

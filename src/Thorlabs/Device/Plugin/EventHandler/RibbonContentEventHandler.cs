@@ -178,7 +178,7 @@ namespace Thorlabs.Device.Plugin.EventHandler
             {
                 string directory = ThorlabsProduct.PersonalizationConfig.AppSettings.Settings["currentDirectory"].Value;
 
-                result = HasWritePrivilege(directory) == true ? directory : Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+                result = HasWritePrivilege(directory) ? directory : Environment.GetFolderPath(Environment.SpecialFolder.Personal);
             }
             else
             {

@@ -153,7 +153,7 @@ namespace Thorlabs.Device.Plugin.Plugin
                 return deviceCount;
             }
             // Module and device indices are 1-based.
-            for (int modCount = 1; modCount <= moduleCount; modCount++)
+            for (int moduleIndex = 1; moduleIndex <= moduleCount; moduleIndex++)
             {               
                 PluginModule module                                 = null;
                 string deviceDriverVendor                           = null;
@@ -161,7 +161,7 @@ namespace Thorlabs.Device.Plugin.Plugin
 
                 try
                 {
-                    IntPtr mod                                      = _deviceManager.GetPluginModule(modCount);
+                    IntPtr mod                                      = _deviceManager.GetPluginModule(moduleIndex);
                     ErrorHandler.ThrowException(new HandleRef(null, IntPtr.Zero), string.Empty);
                     module                                          = new PluginModule(mod);
                     deviceDriverVendor                              = module.ModuleVendorID;
@@ -189,11 +189,11 @@ namespace Thorlabs.Device.Plugin.Plugin
                     }
 
 
-                    for (int devCount = 1; devCount <= deviceCount; devCount++)
+                    for (int deviceIndex = 1; deviceIndex <= deviceCount; deviceIndex++)
                     {
                         try
                         {
-                            IntPtr dev                              = module.GetDevice(devCount);
+                            IntPtr dev                              = module.GetDevice(deviceIndex);
                             ErrorHandler.ThrowException(module.ModuleHandleRef, string.Empty);
                             TL_Device TL_Dev                        = null;
                             try
@@ -209,15 +209,12 @@ namespace Thorlabs.Device.Plugin.Plugin
                                 throw;
                             }
                             string sn                               = TL_Dev.SerialNumber;
-                            string temp;
 
                             // Hex strings become decimal tags, e.g. "0x1313" becomes "v4883" and
                             // "0x100A" becomes "p4106".
-                            temp                                    = "v" + Convert.ToInt16(deviceDriverVendor, 16).ToString();
-                            string vendor                           = temp;
+                            string vendor                           = "v" + Convert.ToInt16(deviceDriverVendor, 16).ToString();
 
-                            temp                                    = "p" + Convert.ToInt16(deviceDriverPID, 16).ToString();
-                            string productID                        = temp;
+                            string productID                        = "p" + Convert.ToInt16(deviceDriverPID, 16).ToString();
 
                             string product                          = "SA201B";
                             string manufacturer                     = "Thorlabs";
@@ -256,17 +253,17 @@ namespace Thorlabs.Device.Plugin.Plugin
                 //通过判断是否已经存在将其分别放入列表中
                 foreach (var item in device_list)
                 {
-                    // exist stays true only when the serial is not already known.
-                    bool exist = true;
+                    // isNew stays true only when the serial is not already known.
+                    bool isNew = true;
                     foreach (var existItem in _existing_device_list)
                     {
                         if (item.Key.Equals(existItem.Key))
                         {
-                            exist = false;
+                            isNew = false;
                             continue;
                         }
                     }
-                    if (exist)
+                    if (isNew)
                     {
                         newDevList.Add(item.Key);
                     }
@@ -304,20 +301,20 @@ namespace Thorlabs.Device.Plugin.Plugin
             // Removes known serials that no connected view model holds. Serials that are connected
             // stay known, so they are not listed again.
             List<string> needRemove = new List<string>();
-            foreach (var pairs in _existing_device_list)
+            foreach (var knownDevice in _existing_device_list)
             {
-                bool exist = true;
+                bool notConnected = true;
                 foreach (var matchItem in _connectedDevice)
                 {
-                    if (matchItem.serialNumber.Equals(pairs.Key))
+                    if (matchItem.serialNumber.Equals(knownDevice.Key))
                     {
-                        exist = false;
+                        notConnected = false;
                         continue;
                     }
                 }
-                if (exist)
+                if (notConnected)
                 {
-                    needRemove.Add(pairs.Key);
+                    needRemove.Add(knownDevice.Key);
                 }
             }
             foreach (string remove in needRemove)

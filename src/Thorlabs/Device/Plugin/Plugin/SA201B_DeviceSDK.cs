@@ -91,7 +91,7 @@ namespace Thorlabs.Device.Plugin.Plugin
                 switch (actionName)
                 {
                     case "SetDCOffset":
-                        _sa201b_data_service.SetDCOffset((double)paramValue);
+                        _sa201b_data_service.SetDCOffset(paramValue);
                         break;
                     case "SetSweepExpansion":
                         // The cast to int truncates toward zero, e.g. 2.9 sets 2 and -1.5 sets -1.
@@ -108,7 +108,7 @@ namespace Thorlabs.Device.Plugin.Plugin
                         _sa201b_data_service.SetRiseTime((int)paramValue);
                         break;
                     case "SetAmplitude":
-                        _sa201b_data_service.SetAmplitude((double)paramValue);
+                        _sa201b_data_service.SetAmplitude(paramValue);
                         break;
                 }
             }
