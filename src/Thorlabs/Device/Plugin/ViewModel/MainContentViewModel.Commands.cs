@@ -263,9 +263,9 @@ namespace Thorlabs.Device.Plugin.ViewModel
             this.Device_General_Settings.KnobBrightness = this.KnobBrightness;
             // The device stores these flags as bytes; any non-zero value reads as true, and they
             // are written back as exactly 1 or 0.
-            this.Device_General_Settings.DisableKnobBacklight = (this.KnobBacklightDisable == 0 ? false : true);
-            this.Device_General_Settings.EnableBlanking = (this.IsBlankSet == 0 ? false : true);
-            this.Device_General_Settings.AllowSavingAmplitudeEnabledStatus = (this.SaveEnableState == 0 ? false : true);
+            this.Device_General_Settings.DisableKnobBacklight = this.KnobBacklightDisable != 0;
+            this.Device_General_Settings.EnableBlanking = this.IsBlankSet != 0;
+            this.Device_General_Settings.AllowSavingAmplitudeEnabledStatus = this.SaveEnableState != 0;
             #endregion
 
             #region Knob Controls
@@ -330,7 +330,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
 
             bool? result = dialog.ShowDialog();
             // ShowDialog returns null or false on cancel; only an explicit true applies the edits.
-            if (result != null && (bool)result)
+            if (result == true)
             {
                 //Setup general settings
                 this._app_general_settings.AutoSaveUserSettings = this.App_General_Settings.AutoSaveUserSettings;
@@ -528,7 +528,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                                   // '?', so any difference means the path has characters outside
                                   // ASCII and is rejected.
                                   string encoded_str = System.Text.Encoding.ASCII.GetString(System.Text.Encoding.ASCII.GetBytes(ofd.FileName));
-                                  safe = ofd.FileName.Equals(encoded_str) ? true : false;
+                                  safe = ofd.FileName.Equals(encoded_str);
                               }
                               if (!safe)
                               {
@@ -539,7 +539,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                               FileStream fileStream = null;
                               XmlSerializer serializer = new XmlSerializer(typeof(SA201B_Configuration));
 
-                              //Open file stream for desirializing:
+                              //Open file stream for deserializing:
                               fileStream = new FileStream(ofd.FileName, FileMode.Open, FileAccess.Read);
 
                               // Call Deserialize method to load the user settings configuration.
@@ -548,7 +548,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                                   // DTD processing is prohibited and no resolver is set, so the
                                   // file cannot pull in external entities.
                                   System.Xml.XmlReaderSettings readerSettings = new System.Xml.XmlReaderSettings { DtdProcessing = System.Xml.DtdProcessing.Prohibit, XmlResolver = null };
-                                  SA201B_Configuration SA201B_Configuration1 = (SA201B_Configuration)serializer.Deserialize(System.Xml.XmlReader.Create(fileStream, readerSettings));
+                                  SA201B_Configuration loadedConfiguration = (SA201B_Configuration)serializer.Deserialize(System.Xml.XmlReader.Create(fileStream, readerSettings));
 
                                   //Close fileStream
                                   fileStream.Close();
@@ -558,7 +558,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                                   this._userSettingVMs.Clear();
                                   int index = 0;
 
-                                  foreach (UserSetting_Model userSetting in SA201B_Configuration1.UserSettings)
+                                  foreach (UserSetting_Model userSetting in loadedConfiguration.UserSettings)
                                   {
                                       this._userSettingVMs.Add(new UserSetting_ViewModel(userSetting));
                                       // Index tracks the item just added, so it always equals the
@@ -819,7 +819,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                     uint16Value = (ushort)Math.Round(_dcOffset / _dcOffsetScale);
                     // Keep in bounds.
                     uint16Value = (uint16Value > DCOffsetMax_uint16) ? DCOffsetMax_uint16 : uint16Value;
-                    object parameterValue = (ushort)uint16Value;
+                    object parameterValue = uint16Value;
                     DeviceService.SetParameterValueToDevice(this._sa201b_DeviceDataService._hDevice, this._hDCOffset, BriveTix._TLDeviceChannel.NO_CHANNEL, ref parameterValue);
 
                     if (UpdateGraph)

@@ -109,11 +109,9 @@ namespace Thorlabs.Device.Plugin.ViewModel
 								// number.
 								if (param_._device_change_notification == _DeviceChangeNotification.Device_Removal)
 								{
-									bool is_deivce_present = false;
+									bool is_device_present = false;
 									int num_module = 0;
 									int num_dev = 0;
-									Dictionary<string, TL_Device> device_lut = new Dictionary<string, TL_Device>(); // Lut -- Look up table
-									Dictionary<string, string> notification_message_lut = new Dictionary<string, string>(); // Lut -- Look up table
 
 									try
 									{
@@ -176,7 +174,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
 													// Devices that throw while being read are skipped.
 													if (device.SerialNumber.Equals(_sa201b_DeviceDataService.SerialNO))
 													{
-														is_deivce_present = true;
+														is_device_present = true;
 													}
 												}
 												catch { }
@@ -184,7 +182,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
 										}
 									}
 
-									if (!is_deivce_present)
+									if (!is_device_present)
 									{
 										IsDeviceOperable = false;
 									}
@@ -345,30 +343,28 @@ namespace Thorlabs.Device.Plugin.ViewModel
 				saveConfiguration();
 			}
 
-			DateTime start_time = DateTime.Now;
-			DateTime end_time = start_time;
+			DateTime now = DateTime.Now;
+			DateTime start_time = now;
 			double time_diff = 0;
 
-			time_diff = 0;
 			if(IsDeviceOperable)
 			{
 				try
 				{
 					// Waits at most about 3 seconds for the HID unsubscribe to finish before
 					// closing the device. Ticks are 100 ns, so ticks * 100 gives nanoseconds and
-					// dividing by 1e9 gives seconds: 30,000,000 ticks = 3.0 s. end_time stays at
+					// dividing by 1e9 gives seconds: 30,000,000 ticks = 3.0 s. start_time stays at
 					// the loop start, so time_diff is the total time waited.
 					while (!BriveTix.DeviceService.IsHIDEventUnsubscribed(_sa201b_DeviceDataService._hDevice) && time_diff < 3)
 					{
-						start_time = DateTime.Now;
-						time_diff = ((start_time.Ticks - end_time.Ticks) * 100.0) / 1000000000L;
+						now = DateTime.Now;
+						time_diff = ((now.Ticks - start_time.Ticks) * 100.0) / 1000000000L;
 					}
 
 					BriveTix.DeviceService.CloseDevice(_sa201b_DeviceDataService._hDevice);
 				}
-				catch (Exception e)
+				catch (Exception)
 				{
-					string s = e.Message;
 				}
 			}
 		}
@@ -409,13 +405,13 @@ namespace Thorlabs.Device.Plugin.ViewModel
 				_cfgName = Encoding.UTF8.GetString(value, 0, value.Length);
 
 				// The device will return a name followed by '\0' and some random characters. It causes issue to extract only the 
-				// name. Therefore, we need to return from _cfgName from the begining until the first '\0'.
+				// name. Therefore, we need to return from _cfgName from the beginning until the first '\0'.
 				_cfgName = _cfgName.Split(new[] { '\0' }, 2)[0];
 				try
 				{
 					// The name is kept only if a file at that path can be read. Any failure leaves
 					// an empty name.
-					string test = File.ReadAllText(_cfgName, Encoding.UTF7);
+					File.ReadAllText(_cfgName, Encoding.UTF7);
 				}
 				catch (Exception)
 				{
@@ -423,9 +419,9 @@ namespace Thorlabs.Device.Plugin.ViewModel
 				}
 			}
 
-			object _value = DeviceConfigSlotIndex;
-			DeviceService.GetParameterValueFromDevice(_sa201b_DeviceDataService._hDevice, _hActiveCfg, _TLDeviceChannel.NO_CHANNEL, ref _value);
-			DeviceConfigSlotIndex = Convert.ToByte(_value);
+			object slot_index = DeviceConfigSlotIndex;
+			DeviceService.GetParameterValueFromDevice(_sa201b_DeviceDataService._hDevice, _hActiveCfg, _TLDeviceChannel.NO_CHANNEL, ref slot_index);
+			DeviceConfigSlotIndex = Convert.ToByte(slot_index);
 			DeviceConfigName = _cfgName;
 
 			// Slot 0 means the startup profile. Slots 1 to 5 map to list positions 0 to 4, so slot
@@ -493,7 +489,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
 			AppConfigFilePath = UsrPath + @"\config.xml";
 			if (Directory.Exists(UsrPath) == false)
 			{
-				DirectoryInfo dirInfo = Directory.CreateDirectory(UsrPath);
+				Directory.CreateDirectory(UsrPath);
 				saveConfiguration();
 			}
 
@@ -621,7 +617,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
 			{
 				// AutoSaveTimeInterval is in minutes. For example, 5 becomes 5 * 60 * 1000 =
 				// 300000 ms.
-				autoSaveTimer.Interval = _app_general_settings.AutoSaveTimeInterval * 60 * 1000; //Units: milliseocnds
+				autoSaveTimer.Interval = _app_general_settings.AutoSaveTimeInterval * 60 * 1000; //Units: milliseconds
 				autoSaveTimer.Elapsed += OnTimedEvent;
 				autoSaveTimer.AutoReset = true;
 			}
@@ -1059,10 +1055,10 @@ namespace Thorlabs.Device.Plugin.ViewModel
 				_hFriendlyName = null;
 			}
 
-			if (_hManufactureName != null)
+			if (_hManufacturerName != null)
 			{
-				_hManufactureName.Dispose();
-				_hManufactureName = null;
+				_hManufacturerName.Dispose();
+				_hManufacturerName = null;
 			}
 
 			if (_hProductName != null)
@@ -1165,7 +1161,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
 			// Handles
 			if (is_Device_Open)
 			{
-				if (_hManufactureName == null) { _hManufactureName = new ArrayObj(_sa201b_DeviceDataService._hDevice, "manufacturerName"); }
+				if (_hManufacturerName == null) { _hManufacturerName = new ArrayObj(_sa201b_DeviceDataService._hDevice, "manufacturerName"); }
 				if (_hProductName == null) { _hProductName = new ArrayObj(_sa201b_DeviceDataService._hDevice, "productName"); }
 				if (_hSerialNumber == null) { _hSerialNumber = new ArrayObj(_sa201b_DeviceDataService._hDevice, "serialNumber"); }
 			}

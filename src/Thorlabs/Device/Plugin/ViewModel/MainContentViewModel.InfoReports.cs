@@ -91,23 +91,23 @@ namespace Thorlabs.Device.Plugin.ViewModel
                     hProductID.Dispose();
 
                     // manufacturer name
-                    if (_hManufactureName != null)
+                    if (_hManufacturerName != null)
                     {
                         // The host-side buffer is Size1 bytes, the array length reported for the
                         // parameter. The SDK writes into the unmanaged block, which is copied out
                         // and then released with FreeHGlobal.
-                        byte[] manufactureName = new byte[_hManufactureName.Size1];
-                        IntPtr pBuffer = Marshal.AllocHGlobal(manufactureName.Length);
+                        byte[] manufacturerName = new byte[_hManufacturerName.Size1];
+                        IntPtr pBuffer = Marshal.AllocHGlobal(manufacturerName.Length);
                         try
                         {
-                            DeviceService.GetArrayDataFromDevice(_sa201b_DeviceDataService._hDevice, _hManufactureName, _TLDeviceChannel.NO_CHANNEL, pBuffer);
-                            Marshal.Copy(pBuffer, manufactureName, 0, manufactureName.Length);
+                            DeviceService.GetArrayDataFromDevice(_sa201b_DeviceDataService._hDevice, _hManufacturerName, _TLDeviceChannel.NO_CHANNEL, pBuffer);
+                            Marshal.Copy(pBuffer, manufacturerName, 0, manufacturerName.Length);
                         }
                         finally
                         {
                             Marshal.FreeHGlobal(pBuffer);
                         }
-                        _manufacturer = Encoding.UTF8.GetString(manufactureName, 0, manufactureName.Length);
+                        _manufacturer = Encoding.UTF8.GetString(manufacturerName, 0, manufacturerName.Length);
                         // The device fills a fixed Size1-byte buffer, so only the text before the
                         // first NUL is kept. For example, bytes "ABC\0\0" give "ABC". If no NUL is
                         // present, the whole buffer is decoded.
@@ -335,31 +335,31 @@ namespace Thorlabs.Device.Plugin.ViewModel
                 // error string
                 if (_hErrorString != null)
                 {
-                    byte[] errMsg1 = new byte[_hErrorString.Size1];
-                    IntPtr buffer = Marshal.AllocHGlobal(errMsg1.Length);
+                    byte[] errorString = new byte[_hErrorString.Size1];
+                    IntPtr buffer = Marshal.AllocHGlobal(errorString.Length);
                     try
                     {
                         DeviceService.GetArrayDataFromDevice(_sa201b_DeviceDataService._hDevice, _hErrorString, _TLDeviceChannel.NO_CHANNEL, buffer);
-                        Marshal.Copy(buffer, errMsg1, 0, errMsg1.Length);
+                        Marshal.Copy(buffer, errorString, 0, errorString.Length);
                     }
                     finally
                     {
                         Marshal.FreeHGlobal(buffer);
                     }
-                    string parsedStr = Encoding.UTF8.GetString(errMsg1, 0, errMsg1.Length);
+                    string parsedStr = Encoding.UTF8.GetString(errorString, 0, errorString.Length);
                     // A status entry is logged only when the device reports a non-zero last error
                     // ID. The message text is cut at its first NUL.
                     if (LastErrorID != 0)
                     {
-                        DateTime run = DateTime.Now;
-                        StatusList.Add(run.ToString("MM/dd/yyyy hh:mm:ss.fff") + "; Error ID " + LastErrorID.ToString() + "; " +parsedStr.Split(new char[] { (Char)0x00 }, 2)[0]);
+                        DateTime timeStamp = DateTime.Now;
+                        StatusList.Add(timeStamp.ToString("MM/dd/yyyy hh:mm:ss.fff") + "; Error ID " + LastErrorID.ToString() + "; " +parsedStr.Split(new char[] { (Char)0x00 }, 2)[0]);
                         IsStatusListEmpty = false;
                         // The popup list is updated through the application dispatcher at Render
                         // priority. Invoke blocks until the UI thread has added the entry. The
                         // main StatusList is added to on the calling thread.
                         Application.Current.Dispatcher.Invoke(DispatcherPriority.Render, (Action)(() =>
                         {
-                            StatusList_Popup.Add(run.ToString("MM/dd/yyyy hh:mm:ss.fff") + "; Error ID " + LastErrorID.ToString() + "; " + parsedStr.Split(new char[] { (Char)0x00 }, 2)[0]);
+                            StatusList_Popup.Add(timeStamp.ToString("MM/dd/yyyy hh:mm:ss.fff") + "; Error ID " + LastErrorID.ToString() + "; " + parsedStr.Split(new char[] { (Char)0x00 }, 2)[0]);
                             IsStatusListEmpty_Popup = false;
                         }));
                     }

@@ -997,15 +997,15 @@ namespace Thorlabs.Device.Plugin.ViewModel
                             object intValue = uint16Value;
                             DeviceService.GetParameterValueFromDevice(_sa201b_DeviceDataService._hDevice, _hDCOffset_MinLimit, _TLDeviceChannel.NO_CHANNEL, ref intValue);
                             uint16Value = Convert.ToUInt16(intValue);
-                            double doubleValue = (double)uint16Value * _dcOffsetScale;
-                            if (_dcOffset_MinLimit != doubleValue)
+                            double scaledValue = (double)uint16Value * _dcOffsetScale;
+                            if (_dcOffset_MinLimit != scaledValue)
                             {
-                                double dbV = _dcOffset_MinLimit;
+                                double heldValue = _dcOffset_MinLimit;
                                 _dcOffset_MinLimit = double.NaN;
                                 // Setting the field to NaN first makes the property setter see a
                                 // change even for 0, so the equality guard does not return early
                                 // and the current slider value is written to the device again.
-                                DCOffset_MinLimit = dbV;
+                                DCOffset_MinLimit = heldValue;
                             }
                         }
                         catch (Exception ex)

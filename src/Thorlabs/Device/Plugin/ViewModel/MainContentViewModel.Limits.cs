@@ -49,9 +49,9 @@ namespace Thorlabs.Device.Plugin.ViewModel
                             // The field is set to NaN first so that the property setter's equality
                             // guard does not return early, even for 0, and the held value is written
                             // to the device again through the setter.
-                            var ohldValue = _dcOffset_MaxLimit;
+                            var heldValue = _dcOffset_MaxLimit;
                             _dcOffset_MaxLimit = double.NaN;
-                            DCOffset_MaxLimit = ohldValue;
+                            DCOffset_MaxLimit = heldValue;
                         }
                     }
                     catch (Exception ex)
@@ -159,9 +159,9 @@ namespace Thorlabs.Device.Plugin.ViewModel
                         {
                             // Zeroing the field lets the setter pass its equality guard and resend the
                             // held value.
-                            var ohldValue = _riseTime_MinLimit;
+                            var heldValue = _riseTime_MinLimit;
                             _riseTime_MinLimit = 0;
-                            RiseTime_MinLimit = ohldValue;
+                            RiseTime_MinLimit = heldValue;
                         }
                     }
                     catch (Exception ex)
@@ -188,10 +188,8 @@ namespace Thorlabs.Device.Plugin.ViewModel
                 {
                     try
                     {
-                        // This local object shadows the shared uint16Value field, so the field is
-                        // not changed here.
-                        object uint16Value = _riseTime_MinLimit;
-                        DeviceService.SetParameterValueToDevice(_sa201b_DeviceDataService._hDevice, _hRiseTime_MinLimit, _TLDeviceChannel.NO_CHANNEL, ref uint16Value);
+                        object boxedValue = _riseTime_MinLimit;
+                        DeviceService.SetParameterValueToDevice(_sa201b_DeviceDataService._hDevice, _hRiseTime_MinLimit, _TLDeviceChannel.NO_CHANNEL, ref boxedValue);
 
                     }
                     catch (Exception ex)
@@ -225,9 +223,9 @@ namespace Thorlabs.Device.Plugin.ViewModel
                         DeviceService.GetParameterValueFromDevice(_sa201b_DeviceDataService._hDevice, _hRiseTime_MaxLimit, _TLDeviceChannel.NO_CHANNEL, ref boxedValue);
                         if (_riseTime_MaxLimit != Convert.ToUInt16(boxedValue))
                         {
-                            var ohldValue = _riseTime_MaxLimit;
+                            var heldValue = _riseTime_MaxLimit;
                             _riseTime_MaxLimit = 0;
-                            RiseTime_MaxLimit = ohldValue;
+                            RiseTime_MaxLimit = heldValue;
                         }
                     }
                     catch (Exception ex)
@@ -251,8 +249,8 @@ namespace Thorlabs.Device.Plugin.ViewModel
                 {
                     try
                     {
-                        object uint16Value = _riseTime_MaxLimit;
-                        DeviceService.SetParameterValueToDevice(_sa201b_DeviceDataService._hDevice, _hRiseTime_MaxLimit, _TLDeviceChannel.NO_CHANNEL, ref uint16Value);
+                        object boxedValue = _riseTime_MaxLimit;
+                        DeviceService.SetParameterValueToDevice(_sa201b_DeviceDataService._hDevice, _hRiseTime_MaxLimit, _TLDeviceChannel.NO_CHANNEL, ref boxedValue);
 
                     }
                     catch (Exception ex)
@@ -326,9 +324,9 @@ namespace Thorlabs.Device.Plugin.ViewModel
                         {
                             // Setting the field to NaN lets the setter pass its equality guard, even
                             // for 0, and resend the held value.
-                            var ohldValue = _amplitude_MinLimit;
+                            var heldValue = _amplitude_MinLimit;
                             _amplitude_MinLimit = double.NaN;
-                            Amplitude_MinLimit = ohldValue;
+                            Amplitude_MinLimit = heldValue;
                         }
                     }
                     catch (Exception ex)
@@ -392,9 +390,9 @@ namespace Thorlabs.Device.Plugin.ViewModel
                         double scaledValue = (double)uint16Value * _amplitudeScale;
                         if (_amplitude_MaxLimit != scaledValue)
                         {
-                            var ohldValue = _amplitude_MaxLimit;
+                            var heldValue = _amplitude_MaxLimit;
                             _amplitude_MaxLimit = double.NaN;
-                            Amplitude_MaxLimit = ohldValue;
+                            Amplitude_MaxLimit = heldValue;
                         }
                     }
                     catch (Exception ex)
@@ -491,9 +489,9 @@ namespace Thorlabs.Device.Plugin.ViewModel
                         {
                             // Zeroing the field lets the setter pass its equality guard and resend the
                             // held value.
-                            var ohldValue = _trigger_MinLimit;
+                            var heldValue = _trigger_MinLimit;
                             _trigger_MinLimit = 0;
-                            Trigger_MinLimit = ohldValue;
+                            Trigger_MinLimit = heldValue;
                         }
                     }
                     catch (Exception ex)
@@ -517,8 +515,8 @@ namespace Thorlabs.Device.Plugin.ViewModel
                 {
                     try
                     {
-                        object uint16Value = _trigger_MinLimit;
-                        DeviceService.SetParameterValueToDevice(_sa201b_DeviceDataService._hDevice, _hTrigger_MinLimit, _TLDeviceChannel.NO_CHANNEL, ref uint16Value);
+                        object boxedValue = _trigger_MinLimit;
+                        DeviceService.SetParameterValueToDevice(_sa201b_DeviceDataService._hDevice, _hTrigger_MinLimit, _TLDeviceChannel.NO_CHANNEL, ref boxedValue);
 
                     }
                     catch (Exception ex)
@@ -557,9 +555,9 @@ namespace Thorlabs.Device.Plugin.ViewModel
                         {
                             // Zeroing the field lets the setter pass its equality guard and resend the
                             // held value.
-                            var ohldValue = _trigger_MaxLimit;
+                            var heldValue = _trigger_MaxLimit;
                             _trigger_MaxLimit = 0;
-                            Trigger_MaxLimit = ohldValue;
+                            Trigger_MaxLimit = heldValue;
                         }
                     }
                     catch (Exception ex)
@@ -583,8 +581,8 @@ namespace Thorlabs.Device.Plugin.ViewModel
                 {
                     try
                     {
-                        object uint16Value = _trigger_MaxLimit;
-                        DeviceService.SetParameterValueToDevice(_sa201b_DeviceDataService._hDevice, _hTrigger_MaxLimit, _TLDeviceChannel.NO_CHANNEL, ref uint16Value);
+                        object boxedValue = _trigger_MaxLimit;
+                        DeviceService.SetParameterValueToDevice(_sa201b_DeviceDataService._hDevice, _hTrigger_MaxLimit, _TLDeviceChannel.NO_CHANNEL, ref boxedValue);
 
                     }
                     catch (Exception ex)

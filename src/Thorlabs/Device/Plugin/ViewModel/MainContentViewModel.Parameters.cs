@@ -84,7 +84,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                         DeviceService.SetParameterValueToDevice(_sa201b_DeviceDataService._hDevice, _hSweepExpansion, _TLDeviceChannel.NO_CHANNEL, ref obj);
 
                         // calculate time
-                        var time = (double)(SweepExpansion_ActualValue * (10 + 94 * _riseTime / 200.0));
+                        var time = SweepExpansion_ActualValue * (10 + 94 * _riseTime / 200.0);
                         // Under 100 ms the time is shown in ms with one decimal. From 100 ms up to
                         // 1 s it is shown in seconds with three decimals, and from 1 s on with two
                         // decimals.
@@ -149,9 +149,9 @@ namespace Thorlabs.Device.Plugin.ViewModel
                             // The setter skips equal values, so the backing field is set to NaN
                             // first. Reassigning the held value, 0 included, then passes the guard
                             // and writes it to the device again.
-                            var dis = _dcOffset;
+                            var heldOffset = _dcOffset;
                             _dcOffset = double.NaN;
-                            DCOffset = dis;
+                            DCOffset = heldOffset;
                         }
                     }
                     catch (Exception ex)
@@ -284,9 +284,9 @@ namespace Thorlabs.Device.Plugin.ViewModel
                         {
                             // The field is zeroed so that the RiseTime setter does not return early on
                             // an equal value and the write to the device happens.
-                            var dis = _riseTime;
+                            var heldRiseTime = _riseTime;
                             _riseTime = 0;
-                            RiseTime = (ushort)dis;
+                            RiseTime = heldRiseTime;
                         }
                     }
                     catch (Exception ex)
@@ -313,7 +313,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                         DeviceService.SetParameterValueToDevice(_sa201b_DeviceDataService._hDevice, _hRiseTime, _TLDeviceChannel.NO_CHANNEL, ref obj);
 
                         // calculate time
-                        var time = (double)(_sweepExpansion_ActualValue * (10 + 94 * _riseTime / 200.0));
+                        var time = _sweepExpansion_ActualValue * (10 + 94 * _riseTime / 200.0);
                         if (time < 100.0)
                             SweepExpansion_Time = time.ToString("F1") + "ms";
                         else if (time < 1000.0)
@@ -401,9 +401,9 @@ namespace Thorlabs.Device.Plugin.ViewModel
                         {
                             // The field is set to NaN so that the Amplitude setter does not skip
                             // the reassignment, even of 0, and does re-send the value.
-                            var dis = _amplitude;
+                            var heldAmplitude = _amplitude;
                             _amplitude = double.NaN;
-                            Amplitude = dis;
+                            Amplitude = heldAmplitude;
                         }
                     }
                     catch (Exception ex)
@@ -547,9 +547,9 @@ namespace Thorlabs.Device.Plugin.ViewModel
                         {
                             // The field is zeroed so that reassigning the held value passes the
                             // setter's equality guard and reaches the device.
-                            var dis = _trigger;
+                            var heldTrigger = _trigger;
                             _trigger = 0;
-                            Trigger = dis;
+                            Trigger = heldTrigger;
                         }
                     }
                     catch (Exception ex)
@@ -987,7 +987,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                 if (_privilege != (byte)obj)
                 {
                     _privilege = (byte)obj;
-                    _hasPrivilege = (byte)obj == 1 ? true : false;
+                    _hasPrivilege = (byte)obj == 1;
                     OnPropertyChanged("HasPrivilege");
                 }
             }

@@ -24,7 +24,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
 
             // Ramp mode 0 splits a 200-sample period evenly; any other mode uses a 166/34
             // rising/falling split. XMax is two periods, 400 samples either way.
-            if (RampMode == 0)
+            if (RampMode == (byte)RampModes.ModulationSignal)
             {
                 risingRamp = 100;
                 descendingRamp = 100;
@@ -355,7 +355,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
 					// Ramp lengths here must stay equal to those in InitSignalChart. Both modes
 					// sum to 200 samples per period, which is what keeps the LineData arrays sized
 					// from XMax = 400 valid for either mode.
-					if (RampMode == 0)
+					if (RampMode == (byte)RampModes.ModulationSignal)
 					{
 						risingRamp = 100;
 						descendingRamp = 100;
@@ -453,17 +453,17 @@ namespace Thorlabs.Device.Plugin.ViewModel
 					// Example: trigger 50 with risingRamp 166 gives 83 samples high. A result of 0
 					// is raised to 1 so the trigger pulse and its marker always have at least one
 					// sample.
-					TriggerOnDutyCycle = (int)((double)_trigger * (double)risingRamp / 100);
+					TriggerOnDutyCycle = (int)((double)_trigger * risingRamp / 100);
 					TriggerOnDutyCycle = TriggerOnDutyCycle < 1 ? 1 : TriggerOnDutyCycle;
 					TriggerOffDutyCycle = risingRamp - TriggerOnDutyCycle;
 
 					//constant values
 					double triggerHighPower = 5;
-					double triggerlowPower = 0;
+					double triggerLowPower = 0;
 
 					for (int i = 0; i < (descendingRamp + risingRamp) * 2; i++)
 						{
-							_trigger_Line.LineData[i].DataValue = triggerlowPower;
+							_trigger_Line.LineData[i].DataValue = triggerLowPower;
 						}
 
 					for (int i = 0; i < TriggerOnDutyCycle; i++)
@@ -472,7 +472,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
 						_trigger_Line.LineData[i + descendingRamp * 2 + risingRamp].DataValue = triggerHighPower;
 					}
 
-					_trigger_Line.MinValue = triggerlowPower;
+					_trigger_Line.MinValue = triggerLowPower;
 					_trigger_Line.MaxValue = triggerHighPower;
 
 					//mark lines
@@ -590,20 +590,20 @@ namespace Thorlabs.Device.Plugin.ViewModel
                 object deviceValue = uint16Value;
                 DeviceService.GetParameterValueFromDevice(_sa201b_DeviceDataService._hDevice, _hSweepExpansion, BriveTix._TLDeviceChannel.NO_CHANNEL, ref deviceValue);
                 uint16Value = Convert.ToUInt16(deviceValue);
-                ushort templ;
+                ushort sweepExpansionIndex;
                 // Device factors 1, 2, 5, 10, 20, 50 and 100 map to selector indices 0 to 6. Any
                 // other value falls back to index 0, factor 1.
-                if (uint16Value == 1) { templ = 0; SweepExpansion_ActualValue = 1; }
-                else if (uint16Value == 2) { templ = 1; SweepExpansion_ActualValue = 2; }
-                else if (uint16Value == 5) { templ = 2; SweepExpansion_ActualValue = 5; }
-                else if (uint16Value == 10) { templ = 3; SweepExpansion_ActualValue = 10; }
-                else if (uint16Value == 20) { templ = 4; SweepExpansion_ActualValue = 20; }
-                else if (uint16Value == 50) { templ = 5; SweepExpansion_ActualValue = 50; }
-                else if (uint16Value == 100) { templ = 6; SweepExpansion_ActualValue = 100; }
-                else { templ = 0; SweepExpansion_ActualValue = 1; }
-                if (_sweepExpansionSel != templ)
+                if (uint16Value == 1) { sweepExpansionIndex = 0; SweepExpansion_ActualValue = 1; }
+                else if (uint16Value == 2) { sweepExpansionIndex = 1; SweepExpansion_ActualValue = 2; }
+                else if (uint16Value == 5) { sweepExpansionIndex = 2; SweepExpansion_ActualValue = 5; }
+                else if (uint16Value == 10) { sweepExpansionIndex = 3; SweepExpansion_ActualValue = 10; }
+                else if (uint16Value == 20) { sweepExpansionIndex = 4; SweepExpansion_ActualValue = 20; }
+                else if (uint16Value == 50) { sweepExpansionIndex = 5; SweepExpansion_ActualValue = 50; }
+                else if (uint16Value == 100) { sweepExpansionIndex = 6; SweepExpansion_ActualValue = 100; }
+                else { sweepExpansionIndex = 0; SweepExpansion_ActualValue = 1; }
+                if (_sweepExpansionSel != sweepExpansionIndex)
                 {
-                    _sweepExpansionSel = templ;
+                    _sweepExpansionSel = sweepExpansionIndex;
                     _isNewSweepExpansionSel = true;
                     OnPropertyChanged("SweepExpansionSel");
                 }
@@ -778,11 +778,11 @@ namespace Thorlabs.Device.Plugin.ViewModel
 
 
             }
-            catch (Exception ee)
+            catch (Exception ex)
             {
                     // Rethrowing keeps only the message, so the original exception type and stack
                     // trace are lost to callers.
-                    throw new Exception(ee.Message);
+                    throw new Exception(ex.Message);
             }
         } // end GetSettingReport
 

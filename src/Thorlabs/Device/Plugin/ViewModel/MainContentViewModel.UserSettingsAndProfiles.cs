@@ -275,9 +275,9 @@ namespace Thorlabs.Device.Plugin.ViewModel
                 usvm.Model.DeviceGeneralSettings.KnobBrightness = KnobBrightness;
                 // The device-side byte flags are converted to bools for storage;
                 // ApplyActiveUserSetting converts them back to 1 or 0.
-                usvm.Model.DeviceGeneralSettings.DisableKnobBacklight = KnobBacklightDisable == 1 ? true : false;
-                usvm.Model.DeviceGeneralSettings.EnableBlanking = IsBlankSet == 0 ? false : true;
-                usvm.Model.DeviceGeneralSettings.AllowSavingAmplitudeEnabledStatus = SaveEnableState == 0 ? false : true;
+                usvm.Model.DeviceGeneralSettings.DisableKnobBacklight = KnobBacklightDisable == 1;
+                usvm.Model.DeviceGeneralSettings.EnableBlanking = IsBlankSet != 0;
+                usvm.Model.DeviceGeneralSettings.AllowSavingAmplitudeEnabledStatus = SaveEnableState != 0;
 
                 usvm.Model.KnobControls.DCOffset_KnobColor_RGB565 = DCOffsetColor_RGB565;
                 usvm.Model.KnobControls.DCOffset_Sensitivity = DCOffset_Sensitivity;
@@ -300,9 +300,9 @@ namespace Thorlabs.Device.Plugin.ViewModel
                 // The names of all presets, including this one, are handed to the dialog, which
                 // can use them to check new names against existing ones.
                 List<string> existingUserSetting = new List<string>();
-                foreach (UserSetting_ViewModel temp in _userSettingVMs)
+                foreach (UserSetting_ViewModel setting in _userSettingVMs)
                 {
-                    existingUserSetting.Add(temp.Model.UserSettingName);
+                    existingUserSetting.Add(setting.Model.UserSettingName);
                 }
 
                 // The dialog edits usvm.Model directly through its DataContext. That is why the
@@ -441,9 +441,9 @@ namespace Thorlabs.Device.Plugin.ViewModel
                         // Each message is written after a newline, so the file starts with an
                         // empty line. Text is written unquoted even though the extension is csv.
                         string info = string.Empty;
-                        foreach (string temp in StatusList)
+                        foreach (string status in StatusList)
                         {
-                            info += "\n" + temp;
+                            info += "\n" + status;
                         }
                         Microsoft.Win32.SaveFileDialog saveFileDialog = new Microsoft.Win32.SaveFileDialog()
                         {
@@ -626,9 +626,9 @@ namespace Thorlabs.Device.Plugin.ViewModel
                 }
 
                 List<string> existingConfigurationName = new List<string>();
-                foreach (DeviceProfile_ViewModel temp in _deviceProfileVMs)
+                foreach (DeviceProfile_ViewModel profile in _deviceProfileVMs)
                 {
-                    existingConfigurationName.Add(temp.Profile_Name);
+                    existingConfigurationName.Add(profile.Profile_Name);
                 }
 
                 // Profile indices are treated as 1-based here: index 1 maps to the first entry of

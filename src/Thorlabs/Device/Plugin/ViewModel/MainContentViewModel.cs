@@ -248,7 +248,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
                 SetProperty(ref _calibrationToolTip, value);
             }
         }
-        //ths status of the device indicating if it is operable or not
+        //the status of the device indicating if it is operable or not
 
         private bool _isDeviceOperable;
         public bool IsDeviceOperable
@@ -277,7 +277,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
         public DeviceChangeNotification_EventHandler DeviceChange_Notification { get; set; }
         public HIDReportRead_EventHandler HID_Callback { get; set; }
        
-        //the name of the virtual COM port used for communcating with the device
+        //the name of the virtual COM port used for communicating with the device
         private string _virtualCOMPortToolTip;
         public string VirtualCOMPortToolTip
         {
@@ -405,7 +405,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
             }
         }
 
-        ArrayObj _hManufactureName;
+        ArrayObj _hManufacturerName;
         ArrayObj _hProductName;
         ArrayObj _hSerialNumber;
         private UInt16 _vendorID;
@@ -684,7 +684,7 @@ namespace Thorlabs.Device.Plugin.ViewModel
         private string _horizontalAxisTitle;
         private string _verticalAxisTitle;
 
-        //tp protect the state of the current Amplitude_VM; a bit redundant, but clear for now
+        //to protect the state of the current Amplitude_VM; a bit redundant, but clear for now
         private Amplitude_ViewModel _currentAmplitudeVM;
 
 
