@@ -137,8 +137,8 @@ namespace SA201B.Tests
         {
             PluginLocalizationService service = PluginLocalizationService.GetInstance();
             string[] english = { "Profile saved.", "Failed to save the profile.", "Profile loaded.", "Failed to load the profile." };
-            PluginLocalziationKey[] keys = { PluginLocalziationKey.SaveProfileSucceeded, PluginLocalziationKey.SaveProfileFailed,
-                                             PluginLocalziationKey.LoadProfileSucceeded, PluginLocalziationKey.LoadProfileFailed };
+            PluginLocalizationKey[] keys = { PluginLocalizationKey.SaveProfileSucceeded, PluginLocalizationKey.SaveProfileFailed,
+                                             PluginLocalizationKey.LoadProfileSucceeded, PluginLocalizationKey.LoadProfileFailed };
             Assert.Equal(english, keys.Select(service.GetLocalizationString));
 
             // Joined as PluginExtension.Init joins it; "de" has no table.

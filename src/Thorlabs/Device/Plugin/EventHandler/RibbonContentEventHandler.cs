@@ -44,7 +44,7 @@ namespace Thorlabs.Device.Plugin.EventHandler
             int result = SaveProfile(profile);
             if(result == 0)
             {
-                eventAggregator.GetEvent<UpdateStatusEvent>().Publish(localizationService.GetLocalizationString(PluginLocalziationKey.SaveProfileSucceeded));
+                eventAggregator.GetEvent<UpdateStatusEvent>().Publish(localizationService.GetLocalizationString(PluginLocalizationKey.SaveProfileSucceeded));
             }
             else if(result == 1)
             {
@@ -53,7 +53,7 @@ namespace Thorlabs.Device.Plugin.EventHandler
                 // thread.
                 Application.Current.Dispatcher.Invoke(() =>
                 {
-                    MessageBox.Show(localizationService.GetLocalizationString(PluginLocalziationKey.SaveProfileFailed));
+                    MessageBox.Show(localizationService.GetLocalizationString(PluginLocalizationKey.SaveProfileFailed));
                 });
             }
             else
@@ -116,13 +116,13 @@ namespace Thorlabs.Device.Plugin.EventHandler
 
             if(result == 0)
             {
-                eventAggregator.GetEvent<UpdateStatusEvent>().Publish(localizationService.GetLocalizationString(PluginLocalziationKey.LoadProfileSucceeded));
+                eventAggregator.GetEvent<UpdateStatusEvent>().Publish(localizationService.GetLocalizationString(PluginLocalizationKey.LoadProfileSucceeded));
             }
             else if(result == 1)
             {
                 Application.Current.Dispatcher.Invoke(() =>
                 {
-                    MessageBox.Show(localizationService.GetLocalizationString(PluginLocalziationKey.LoadProfileFailed));
+                    MessageBox.Show(localizationService.GetLocalizationString(PluginLocalizationKey.LoadProfileFailed));
                 });
             }
             else

@@ -8,14 +8,14 @@ namespace Thorlabs.Device.Plugin.Localization
     /// XAML environment is not easy, we leverage this class to handle the localization
     /// service creation details
     /// </summary>
-    public class LocalString : LocalizationExtensionTemplate<PluginLocalziationKey>
+    public class LocalString : LocalizationExtensionTemplate<PluginLocalizationKey>
     {
         public LocalString() :
             base(PluginLocalizationService.GetInstance())
         {
 
         }
-        public LocalString(PluginLocalziationKey kind) :
+        public LocalString(PluginLocalizationKey kind) :
             base(PluginLocalizationService.GetInstance())
         {
             this.Kind = kind;

@@ -6,7 +6,7 @@ namespace Thorlabs.Device.Plugin.Localization
     /// Process-wide singleton. The static constructor builds it and registers it with
     /// PluginLocalizationShell before any caller can obtain it.
     /// </summary>
-    public class PluginLocalizationService : LocalizationServiceTemplate<PluginLocalziationKey>
+    public class PluginLocalizationService : LocalizationServiceTemplate<PluginLocalizationKey>
     {
         static private PluginLocalizationService instance;
         private PluginLocalizationService()
@@ -16,7 +16,7 @@ namespace Thorlabs.Device.Plugin.Localization
         static PluginLocalizationService()
         {
             instance = new PluginLocalizationService();
-            PluginLocalizationShell.ResiterService(instance);
+            PluginLocalizationShell.RegisterService(instance);
         }
 
         static public PluginLocalizationService GetInstance()

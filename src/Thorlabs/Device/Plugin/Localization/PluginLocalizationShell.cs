@@ -2,13 +2,13 @@ using Thorlabs.Device.Shared.Localization;
 
 namespace Thorlabs.Device.Plugin.Localization
 {
-    public class PluginLocalizationShell : LocalizationClassTemplate<PluginLocalziationKey>
+    public class PluginLocalizationShell : LocalizationClassTemplate<PluginLocalizationKey>
     {
         /// <summary>
         /// Replaces the shared service used by LocalizationClassTemplate; the last registration
         /// wins.
         /// </summary>
-        static public void ResiterService(ILocalizationService service)
+        static public void RegisterService(ILocalizationService service)
         {
             serviceInstance = service;
         }

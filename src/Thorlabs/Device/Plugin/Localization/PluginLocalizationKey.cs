@@ -3,7 +3,7 @@ namespace Thorlabs.Device.Plugin.Localization
     /// <summary>
     /// Keys of the plugin's strings; each member name is a Key in Localization/en.xml.
     /// </summary>
-    public enum PluginLocalziationKey
+    public enum PluginLocalizationKey
     {
         SaveProfileSucceeded,
         SaveProfileFailed,
